@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PlantWatcherReference : MonoBehaviour
+{
+    public PlantWatcher PlantWatcher { get; set; }
+}
