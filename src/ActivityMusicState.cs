@@ -1,0 +1,6 @@
+public enum ActivityMusicState {
+    Stopped,
+    FadeIn,
+    Playing,
+    FadeOut
+}

@@ -1,0 +1,7 @@
+namespace Friends.Balloon {
+    public enum BalloonTailState {
+        Unknown,
+        Attached,
+        Detatched
+    }
+}

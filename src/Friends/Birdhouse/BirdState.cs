@@ -1,0 +1,6 @@
+namespace Friends.Birdhouse {
+    public enum BirdState {
+        Incomplete,
+        Complete
+    }
+}

@@ -1,0 +1,6 @@
+namespace Friends.Birdhouse {
+    public enum BirdhouseState {
+        Incomplete,
+        Complete
+    }
+}

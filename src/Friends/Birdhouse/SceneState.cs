@@ -1,0 +1,8 @@
+namespace Friends.Birdhouse {
+    public enum SceneState {
+        Running,
+        Timeout,
+        Goodbye,
+        Complete
+    }
+}

@@ -1,0 +1,7 @@
+namespace Friends.Birdhouse {
+    public enum SparkleState {
+        Stopped,
+        Running,
+        Stopping
+    }
+}

@@ -1,0 +1,12 @@
+namespace Friends {
+    public enum HeroState {
+        Unknown,
+        Celebrate,
+        Goodbye,
+        HighFive,
+        Idle,
+        Laugh,
+        Ooh,
+        Puppet
+    }
+}

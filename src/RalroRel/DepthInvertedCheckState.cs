@@ -1,0 +1,9 @@
+namespace RalroRel {
+    public enum DepthInvertedCheckState {
+        None,
+        Begin,
+        Render,
+        End,
+        Complete
+    }
+}
