@@ -1,0 +1,84 @@
+// Stand-in for Unity's engine: Time, Screen, Debug, Resources, LayerMask, ScriptableObject, Application and the inspector attributes.
+using System;
+
+namespace UnityEngine
+{
+	public static class Time
+	{
+		public static float time { get { return EngineHost.FrameCount / 60f; } }
+		public static float deltaTime { get { return 1f / 60f; } }
+		public static int frameCount { get { return EngineHost.FrameCount; } }
+	}
+
+	public static class Screen
+	{
+		public static int width { get; private set; } = 1024;
+		public static int height { get; private set; } = 768;
+		public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
+	}
+
+	// The console is standard output, one line a message.
+	public static class Debug
+	{
+		public static void Log(object message) { Console.WriteLine(message); }
+		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
+		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
+		public static void LogException(Exception exception)
+		{
+			Console.WriteLine("Exception: " + exception.GetType().Name + ": " + exception.Message);
+			Console.Error.WriteLine(exception);
+		}
+	}
+
+	// Assets the host registers (EngineHost.RegisterResource).
+	public static class Resources
+	{
+		public static Object Load(string path) { Object o; return EngineHost.s_Resources.TryGetValue(path, out o) ? o : null; }
+		public static Object Load(string path, Type systemTypeInstance)
+		{
+			var o = Load(path);
+			if (o is GameObject && typeof(Component).IsAssignableFrom(systemTypeInstance)) return ((GameObject)o).GetComponent(systemTypeInstance);
+			return systemTypeInstance.IsInstanceOfType(o) ? o : null;
+		}
+		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+	}
+
+	public struct LayerMask
+	{
+		public static int NameToLayer(string layerName) { int l; return EngineHost.s_Layers.TryGetValue(layerName, out l) ? l : -1; }
+	}
+
+	public class ScriptableObject : Object
+	{
+		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
+		public static ScriptableObject CreateInstance(Type type)
+		{
+			var o = (ScriptableObject)Activator.CreateInstance(type, true);
+			EngineHost.Call(o, "Awake");
+			EngineHost.Call(o, "OnEnable");
+			return o;
+		}
+	}
+
+	public static class Application
+	{
+		// OnApplicationQuit to every script on an active object, then the scene is torn down.
+		public static void Quit()
+		{
+			foreach (var b in EngineHost.Behaviours()) if (b.gameObject.activeInHierarchy) EngineHost.Call(b, "OnApplicationQuit");
+			foreach (var go in EngineHost.s_Objects.ToArray()) if ((object)go.transform.m_Parent == null) Object.DestroyImmediate(go);
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+	public class PropertyAttribute : Attribute { }
+	public class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
+	public sealed class RangeAttribute : PropertyAttribute
+	{
+		public readonly float min, max;
+		public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+	}
+	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+	public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { menuItem = itemName; } public readonly string menuItem; }
+}
