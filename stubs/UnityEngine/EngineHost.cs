@@ -44,6 +44,7 @@ namespace UnityEngine
 						if (m == null) Debug.LogError("Trying to Invoke method: " + i.Owner.GetType().Name + "." + i.Method + " couldn't be called.");
 						else Run(i.Owner, m, null);
 					}
+				AudioSource.Tick();
 				foreach (var b in Behaviours()) if (b.m_Live && b.m_Started) Call(b, "LateUpdate");
 				while (s_Doomed.Count > 0)
 				{

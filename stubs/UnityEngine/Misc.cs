@@ -70,8 +70,8 @@ namespace UnityEngine
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+	public sealed class SerializeField : Attribute { }
+	public sealed class HideInInspector : Attribute { }
 	public class PropertyAttribute : Attribute { }
 	public class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
 	public sealed class RangeAttribute : PropertyAttribute
@@ -81,4 +81,10 @@ namespace UnityEngine
 	}
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
 	public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { menuItem = itemName; } public readonly string menuItem; }
+}
+
+// DepthInvertedCheck names this namespace; one of Unity's types in it makes it exist.
+namespace UnityEngine.Rendering
+{
+	public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 }
