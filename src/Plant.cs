@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using IxneTro;
+using CalterelEngine;
 
 public class Plant : MonoBehaviour, IMeshAnimatorDelegate
 {
@@ -19,16 +19,16 @@ public class Plant : MonoBehaviour, IMeshAnimatorDelegate
     
     #region Park
     
-    private IxneTro.MeshAnimator m_Sparkle;
-    public  IxneTro.MeshAnimator Sparkle { get { return m_Sparkle = m_Sparkle ?? Transform.Find("Sparkle").GetComponent<IxneTro.MeshAnimator>(); } }
+    private CalterelEngine.MeshAnimator m_Sparkle;
+    public  CalterelEngine.MeshAnimator Sparkle { get { return m_Sparkle = m_Sparkle ?? Transform.Find("Sparkle").GetComponent<CalterelEngine.MeshAnimator>(); } }
 
     private BoxCollider2D m_Collider;
     public  BoxCollider2D Collider { get { return m_Collider = m_Collider ?? GetComponent<BoxCollider2D>(); } }
     
-    private IxneTro.MeshSet m_MeshSet;
-    public  IxneTro.MeshSet MeshSet { get { return m_MeshSet = m_MeshSet ?? GetComponentInChildren<IxneTro.MeshSet>(); } }
+    private CalterelEngine.MeshSet m_MeshSet;
+    public  CalterelEngine.MeshSet MeshSet { get { return m_MeshSet = m_MeshSet ?? GetComponentInChildren<CalterelEngine.MeshSet>(); } }
     
-    public IxneTro.MeshAnimator Animator { get { return MeshSet.ActiveElement.Animator; } }
+    public CalterelEngine.MeshAnimator Animator { get { return MeshSet.ActiveElement.Animator; } }
 
     private SoundSet m_SoundSet;
     public  SoundSet SoundSet { get { return m_SoundSet = m_SoundSet ?? GetComponentInChildren<SoundSet>(); } }
@@ -108,7 +108,7 @@ public class Plant : MonoBehaviour, IMeshAnimatorDelegate
     {
         AudioClip[] audio = null;
         if (animator.Animation != null && animator.Animation.Audio != null) audio = animator.Animation.Audio.GetAudioClips(animator.CurrentIndex);
-        if (audio != null) foreach (var clip in audio) JalteTra.AudioManager.Instance.Play(clip, transform);
+        if (audio != null) foreach (var clip in audio) CalterelAudio.AudioManager.Instance.Play(clip, transform);
     }
     
     #endregion

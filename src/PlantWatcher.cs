@@ -1,5 +1,5 @@
 using UnityEngine;
-using IxneTro;
+using CalterelEngine;
 
 public class PlantWatcher : MonoBehaviour, IMeshAnimatorDelegate
 {
@@ -25,7 +25,7 @@ public class PlantWatcher : MonoBehaviour, IMeshAnimatorDelegate
 
     #region Park
     
-    public IxneTro.MeshAnimator Animator { get { return MeshSet.ActiveElement.Animator; } }
+    public CalterelEngine.MeshAnimator Animator { get { return MeshSet.ActiveElement.Animator; } }
     
     private TargetTrackingFace m_Face;
     public  TargetTrackingFace Face { get { return m_Face = m_Face ?? GetComponentInChildren<TargetTrackingFace>(); } }
@@ -52,8 +52,8 @@ public class PlantWatcher : MonoBehaviour, IMeshAnimatorDelegate
     
     public bool IsHost { get { return !IsGuest; } }
 
-    private IxneTro.MeshSet m_MeshSet;
-    public  IxneTro.MeshSet MeshSet { get { return m_MeshSet = m_MeshSet ?? GetComponentInChildren<IxneTro.MeshSet>(); } }
+    private CalterelEngine.MeshSet m_MeshSet;
+    public  CalterelEngine.MeshSet MeshSet { get { return m_MeshSet = m_MeshSet ?? GetComponentInChildren<CalterelEngine.MeshSet>(); } }
 
     public Plant Plant { get; set; }
     
@@ -220,7 +220,7 @@ public class PlantWatcher : MonoBehaviour, IMeshAnimatorDelegate
     {
         AudioClip[] audio = null;
         if (animator.Animation != null && animator.Animation.Audio != null) audio = animator.Animation.Audio.GetAudioClips(animator.CurrentIndex);
-        if (audio != null) foreach (var clip in audio) JalteTra.AudioManager.Instance.Play(clip, transform);
+        if (audio != null) foreach (var clip in audio) CalterelAudio.AudioManager.Instance.Play(clip, transform);
     }
 
     private void UpdateGiggles()

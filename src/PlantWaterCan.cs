@@ -1,5 +1,6 @@
 using UnityEngine;
-using PelneTra;
+using CalterelTouch;
+using CalterelApp;
 
 public class PlantWaterCan : MonoBehaviour
 {
@@ -70,7 +71,7 @@ public class PlantWaterCan : MonoBehaviour
     
     #region Touches
     
-    public PelneTra.Touch Touch { get; private set; }
+    public CalterelTouch.Touch Touch { get; private set; }
     
     #endregion
 
@@ -97,7 +98,7 @@ public class PlantWaterCan : MonoBehaviour
 
     #region Touch Handling
     
-    void OnTouchDown(TouchArea touchArea, PelneTra.Touch touch)
+    void OnTouchDown(TouchArea touchArea, CalterelTouch.Touch touch)
     {
         Grab(touch);
     }
@@ -138,7 +139,7 @@ public class PlantWaterCan : MonoBehaviour
         }
     }
     
-    private void Grab(PelneTra.Touch touch)
+    private void Grab(CalterelTouch.Touch touch)
     {
         if (!IsGrabbed) {
             DropsSpawnedSinceGrab = 0;
@@ -371,7 +372,7 @@ public class PlantWaterCan : MonoBehaviour
 
     public Camera Camera { get { return TouchArea.Camera; } }
 
-    private Vector3 TouchToWorldPoint(PelneTra.Touch touch) { return ScreenToWorldPoint(touch.Position); }
+    private Vector3 TouchToWorldPoint(CalterelTouch.Touch touch) { return ScreenToWorldPoint(touch.Position); }
 
     #endregion
 

@@ -3,7 +3,7 @@ using Random = UnityEngine.Random;
 
 namespace Friends.Balloon
 {
-    public class BalloonController : MonoBehaviour, SagoTouch.ISingleTouchObserver, SagoTouch.IUnboundSingleTouchObserver
+    public class BalloonController : MonoBehaviour, CalterelTouch.ISingleTouchObserver, CalterelTouch.IUnboundSingleTouchObserver
     {
         [System.NonSerialized] private SoundSet m_SoundSet;
         [System.NonSerialized] private BalloonState m_State;
@@ -110,7 +110,7 @@ namespace Friends.Balloon
         }
 
         private BalloonTail Tail { get; set; }
-        private SagoTouch.Touch Touch { get; set; }
+        private CalterelTouch.Touch Touch { get; set; }
         private Vector3 TouchOffset { get; set; }
 
         private Vector3 TargetOffset
@@ -126,11 +126,11 @@ namespace Friends.Balloon
 
         public float TouchTimestamp { get; protected set; }
 
-        private SagoEngine.MeshAnimator BaseAnimator { get; set; }
-        private SagoEngine.MeshAnimator BaseDeflatingAnimator { get; set; }
-        private SagoEngine.MeshAnimator DeflatedAnimator { get; set; }
-        private SagoEngine.MeshAnimator PopAnimator { get; set; }
-        private SagoEngine.MeshAnimator TopAnimator { get; set; }
+        private CalterelEngine.MeshAnimator BaseAnimator { get; set; }
+        private CalterelEngine.MeshAnimator BaseDeflatingAnimator { get; set; }
+        private CalterelEngine.MeshAnimator DeflatedAnimator { get; set; }
+        private CalterelEngine.MeshAnimator PopAnimator { get; set; }
+        private CalterelEngine.MeshAnimator TopAnimator { get; set; }
 
         private SoundSet SoundSet
         {
@@ -166,17 +166,17 @@ namespace Friends.Balloon
 
         private void OnEnable()
         {
-            if (SagoTouch.TouchDispatcher.Instance)
+            if (CalterelTouch.TouchDispatcher.Instance)
             {
-                SagoTouch.TouchDispatcher.Instance.Add(this, 0, true);
+                CalterelTouch.TouchDispatcher.Instance.Add(this, 0, true);
             }
         }
 
         private void OnDisable()
         {
-            if (SagoTouch.TouchDispatcher.Instance)
+            if (CalterelTouch.TouchDispatcher.Instance)
             {
-                SagoTouch.TouchDispatcher.Instance.Remove(this);
+                CalterelTouch.TouchDispatcher.Instance.Remove(this);
             }
         }
 
@@ -204,11 +204,11 @@ namespace Friends.Balloon
 
         private void InitAnimators()
         {
-            BaseAnimator = transform.Find("Animators/Base").GetComponent<SagoEngine.MeshAnimator>();
-            BaseDeflatingAnimator = transform.Find("Animators/BaseDeflating").GetComponent<SagoEngine.MeshAnimator>();
-            DeflatedAnimator = transform.Find("Animators/Deflated").GetComponent<SagoEngine.MeshAnimator>();
-            PopAnimator = transform.Find("Animators/Pop").GetComponent<SagoEngine.MeshAnimator>();
-            TopAnimator = transform.Find("Animators/Top").GetComponent<SagoEngine.MeshAnimator>();
+            BaseAnimator = transform.Find("Animators/Base").GetComponent<CalterelEngine.MeshAnimator>();
+            BaseDeflatingAnimator = transform.Find("Animators/BaseDeflating").GetComponent<CalterelEngine.MeshAnimator>();
+            DeflatedAnimator = transform.Find("Animators/Deflated").GetComponent<CalterelEngine.MeshAnimator>();
+            PopAnimator = transform.Find("Animators/Pop").GetComponent<CalterelEngine.MeshAnimator>();
+            TopAnimator = transform.Find("Animators/Top").GetComponent<CalterelEngine.MeshAnimator>();
         }
 
         private void InitDeflateParameters()
@@ -502,7 +502,7 @@ namespace Friends.Balloon
         // a. We are now in control of the balloon.
         // b. Acknowledge the touch as handled.
 
-        public bool OnTouchBegan(SagoTouch.Touch touch)
+        public bool OnTouchBegan(CalterelTouch.Touch touch)
         {
             if (Touch == null && State != BalloonState.Pop)
             {
@@ -536,7 +536,7 @@ namespace Friends.Balloon
             return false;
         }
 
-        public void OnTouchMoved(SagoTouch.Touch touch)
+        public void OnTouchMoved(CalterelTouch.Touch touch)
         {
         }
 
@@ -546,7 +546,7 @@ namespace Friends.Balloon
         // b. Clamp the velocity to 10.
         // c. Acknowlege the end of the touch.
 
-        public void OnTouchEnded(SagoTouch.Touch touch)
+        public void OnTouchEnded(CalterelTouch.Touch touch)
         {
             Touch = null;
             Velocity = Vector3.ClampMagnitude(Velocity, 10f);
@@ -558,12 +558,12 @@ namespace Friends.Balloon
         // b. Clamp the veolcity to 10.
         // c. Acknowlege the end of the touch.
 
-        public void OnTouchCancelled(SagoTouch.Touch touch)
+        public void OnTouchCancelled(CalterelTouch.Touch touch)
         {
             OnTouchEnded(touch);
         }
 
-        public bool OnUnboundTouchBegan(SagoTouch.Touch touch)
+        public bool OnUnboundTouchBegan(CalterelTouch.Touch touch)
         {
             switch (State)
             {
@@ -576,17 +576,17 @@ namespace Friends.Balloon
             }
         }
 
-        public bool OnUnboundTouchMoved(SagoTouch.Touch touch)
+        public bool OnUnboundTouchMoved(CalterelTouch.Touch touch)
         {
             return OnUnboundTouchBegan(touch);
         }
 
-        public bool OnUnboundTouchEnded(SagoTouch.Touch touch)
+        public bool OnUnboundTouchEnded(CalterelTouch.Touch touch)
         {
             return false;
         }
 
-        public bool OnUnboundTouchCancelled(SagoTouch.Touch touch)
+        public bool OnUnboundTouchCancelled(CalterelTouch.Touch touch)
         {
             return false;
         }
@@ -735,12 +735,12 @@ namespace Friends.Balloon
             }
         }
 
-        private void Activate(SagoEngine.MeshAnimator animator)
+        private void Activate(CalterelEngine.MeshAnimator animator)
         {
             animator.gameObject.SetActive(true);
         }
 
-        private void Deactivate(SagoEngine.MeshAnimator animator)
+        private void Deactivate(CalterelEngine.MeshAnimator animator)
         {
             animator.Stop(0);
             animator.gameObject.SetActive(false);

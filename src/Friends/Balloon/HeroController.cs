@@ -1,5 +1,5 @@
 using UnityEngine;
-using SagoEngine;
+using CalterelEngine;
  
 namespace Friends.Balloon {
  

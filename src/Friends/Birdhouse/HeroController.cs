@@ -9,7 +9,7 @@
  */
 using UnityEngine;
 using System.Linq;
-using SagoEngine;
+using CalterelEngine;
 
 namespace Friends.Birdhouse {
     public class HeroController : MonoBehaviour, IMeshAnimatorDelegate {

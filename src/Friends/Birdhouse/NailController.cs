@@ -5,7 +5,7 @@
  */
 using UnityEngine;
 using System.Collections;
-using SagoApp;
+using CalterelApp;
 
 namespace Friends.Birdhouse {
 

@@ -5,7 +5,7 @@
  * registers this as the animator's delegate, which the stopping step depends on.
  */
 using UnityEngine;
-using SagoEngine;
+using CalterelEngine;
 
 namespace Friends.Birdhouse {
     public class SparkleController : MonoBehaviour, IMeshAnimatorDelegate {

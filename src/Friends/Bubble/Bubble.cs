@@ -7,7 +7,8 @@
  * characters.
  */
 using UnityEngine;
-using SagoTouch;
+using CalterelTouch;
+using Touch = CalterelTouch.Touch;
 
 namespace Friends.Bubble
 {

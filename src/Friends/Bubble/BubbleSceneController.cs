@@ -1,6 +1,5 @@
 using Friends;
 using Friends.Buttons;
-using Calterel;
 using CalterelDebug;
 using System;
 using System.Collections;
