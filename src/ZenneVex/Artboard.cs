@@ -14,10 +14,9 @@ namespace ZenneVex
                 var camera = GetComponentInChildren<UnityEngine.Camera>() ?? UnityEngine.Camera.main;
                 var center = camera.transform.position;
                 center.z = transform.position.z;
-                // An orthographic view is 2 * orthographicSize high and as wide as the screen's
-                // aspect makes it.
+                // An orthographic view is 2 * orthographicSize high and aspect times as wide.
                 var height = camera.orthographicSize;
-                var width = height * UnityEngine.Screen.width / UnityEngine.Screen.height;
+                var width = height * camera.aspect;
                 return new UnityEngine.Bounds(center, new UnityEngine.Vector3(2 * width, 2 * height, 0));
             }
         }
