@@ -21,11 +21,13 @@ namespace UnityEngine
 		const float Epsilon = 1e-4f;
 
 		public static int FrameCount { get; private set; }
+		static bool s_InFrame;
 
 		public static void Step(int frames = 1)
 		{
 			for (int f = 0; f < frames; f++)
 			{
+				s_InFrame = true;
 				Input.NextFrame();
 				for (bool again = true; again; )
 				{
@@ -53,6 +55,7 @@ namespace UnityEngine
 					Kill(o);
 				}
 				FrameCount++;
+				s_InFrame = false;
 			}
 		}
 
@@ -240,7 +243,8 @@ namespace UnityEngine
 					return;
 				}
 				var y = c.m_Routine.Current;
-				c.m_Frame = FrameCount;
+				// Between frames (a host's call) the next frame is the one after this.
+				c.m_Frame = s_InFrame ? FrameCount : FrameCount - 1;
 				c.m_Until = y is WaitForSeconds ? Time.time + ((WaitForSeconds)y).m_Seconds : 0;
 				var inner = y is IEnumerator ? StartCoroutine(c.m_Owner, (IEnumerator)y, null) : y as Coroutine;
 				if (inner == null) return;

@@ -204,7 +204,7 @@ namespace Friends.Tests {
 			Near(0.4f, music.volume, 0.02f);
 			Assert.Contains("State=Playing", Play.Run("wait 100", "show Music"));
 			Assert.Equal(0.8f, music.volume);
-			Assert.Contains("State=FadeOut", Play.Run("send Curtain DrawCurtain WorldScene", "wait 15", "show Music"));
+			Assert.Contains("State=FadeOut", Play.Run("send Curtain DrawCurtain WorldScene", "wait 14", "show Music"));
 			Near(0.4f, music.volume, 0.02f);
 			Assert.Contains("State=Stopped", Play.Run("wait 17", "show Music"));
 			Assert.False(music.isPlaying);
