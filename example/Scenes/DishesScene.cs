@@ -31,7 +31,8 @@ namespace Example {
 			Drops<WaterDrop>();
 
 			Friend<DishWasher>("Guests", -300, 120, "Idle", "ShowDish", "LookIn", "Look", "LookOut", "SprayIn", "Spray", "SprayOut", "DryDish", "HighFive");
-			Friend<DishWasher>("Hosts", 300, -120, "Idle", "ShowDish", "LookIn", "Look", "LookOut", "SprayIn", "Spray", "SprayOut", "DryDish", "HighFive");
+			var host = Friend<DishWasher>("Hosts", 300, -120, "Idle", "ShowDish", "LookIn", "Look", "LookOut", "SprayIn", "Spray", "SprayOut", "DryDish", "HighFive").transform;
+			Voice(host, "Animations/HighFive", "Clap", 11);
 			var burst = B.Obj("HighFiveBurst", null, 0, 0, -1);
 			B.Art(burst, 150, 150);
 			B.Add<MeshAnimator>(burst, a => a.FrameCount = 12);
@@ -48,7 +49,7 @@ namespace Example {
 
 		/// <summary>
 		/// A friend under GROUP ("Guests" makes a guest) with Colliders/Default and Colliders/Spray,
-		/// a HighFiveMarker, a tracking Face, giggles and an "Animations" MeshSet of the states.
+		/// a HighFiveMarker (unless MARKER is 0), a tracking Face, giggles and an "Animations" MeshSet of the states.
 		/// Looping: Idle, Look, Spray; the rest play once (DryDish 30 frames with a Slave, HighFive 20).
 		/// </summary>
 		internal static T Friend<T>(string group, float x, float marker, params string[] states) where T : Component {
@@ -57,7 +58,7 @@ namespace Example {
 			var colliders = B.Obj("Colliders", t).transform;
 			B.Add<CircleCollider2D>(B.Obj("Default", colliders, 0, 50), c => c.radius = 100);
 			B.Add<CircleCollider2D>(B.Obj("Spray", colliders, 0, 50), c => c.radius = 130);
-			B.Obj("HighFiveMarker", t, marker, 100);
+			if (marker != 0) B.Obj("HighFiveMarker", t, marker, 100);
 			B.Add<TargetTrackingFace>(B.Obj("Face", t, 0, 100), f => f.Distance = 10);
 			var sounds = B.Add<SoundSet>(B.Obj("Sounds", t)).transform;
 			for (int i = 1; i <= 5; i++) B.Sound(sounds, "Giggle" + i);
@@ -72,18 +73,20 @@ namespace Example {
 		}
 
 		/// <summary>
-		/// A MeshSet element: an animator of FRAMES frames with 200x300 art; CLIP sounds at frame AT.
+		/// A MeshSet element: an animator of FRAMES frames with 200x300 art.
 		/// </summary>
-		internal static MeshAnimator Anim(Transform set, string name, int frames, bool loop, string clip = null, int at = 0) {
+		internal static MeshAnimator Anim(Transform set, string name, int frames, bool loop) {
 			var go = B.Obj(name, set);
 			B.Art(go, 200, 300);
-			return B.Add<MeshAnimator>(go, a => {
-				a.FrameCount = frames;
-				a.Loop = loop;
-				if (clip == null) return;
-				a.Animation = ScriptableObject.CreateInstance<MeshAnimation>();
-				a.Animation.Audio = new MeshAnimationAudio { Frames = new[] { at }, Clips = new[] { AudioClip.Create(clip, 44100, 1, 44100, false) } };
-			});
+			return B.Add<MeshAnimator>(go, a => { a.FrameCount = frames; a.Loop = loop; });
+		}
+
+		/// <summary>
+		/// Gives the element at PATH under PARENT an animation whose CLIP sounds at frame AT.
+		/// </summary>
+		internal static void Voice(Transform parent, string path, string clip, int at) {
+			var a = parent.Find(path).GetComponent<MeshAnimator>().Animation = ScriptableObject.CreateInstance<MeshAnimation>();
+			a.Audio = new MeshAnimationAudio { Frames = new[] { at }, Clips = new[] { AudioClip.Create(clip, 44100, 1, 44100, false) } };
 		}
 	}
 }
