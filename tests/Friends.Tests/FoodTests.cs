@@ -109,6 +109,8 @@ namespace Friends.Tests {
 			var text = Play.Scene("food", "wait 2");
 			text += Play.Run(Carry(Sandwich, GuestMouth).Concat(new[] { "wait 60" }).Concat(Carry(Apple, HostMouth))
 				.Concat(new[] { "wait 60" }).Concat(Carry(Cookie, GuestMouth)).ToArray());
+			text += Until(() => Guest.State == States.Laugh);
+			Assert.True(Guest.IsFinishedBurp && Host.IsFinishedBurp, "the laugh waits for both burps");
 			text += Until(() => Guest.IsFinishedLaugh && Host.IsFinishedLaugh);
 			Assert.Equal(2, Count(text, "sound: Burp (AudioManager)"));
 			Assert.Equal(2, Count(text, "sound: Laugh (AudioManager)"));
@@ -143,6 +145,74 @@ namespace Friends.Tests {
 			Play.Run("touch 482 264", "wait 2");
 			Assert.Equal(ActivityItem.STATE_GRABBED, Get<FoodItem>("Food/Sandwich").State);
 			Assert.Equal(ActivityItem.STATE_FREE, Get<FoodItem>("Food/Apple").State);
+		}
+
+		[Fact]
+		public void FoodLetGoBelowTheTableTopIsTossedUpOntoIt() {
+			Play.Scene("food", "wait 2", "touch " + Apple, "wait 2", "touch 512 200", "wait 30", "release", "wait 1");
+			var apple = Get<FoodItem>("Food/Apple");
+			// Bottom 69 under the table top: flung to clear it by 20; the front depth stays until it lands.
+			Near(Mathf.Sqrt(2 * 0.5f * (69 + 20)), apple.Velocity.y, 0.1f);
+			Assert.Equal(1, apple.Position.z);
+			Assert.Contains("sound: Land (Land)", Until(() => apple.IsSquishing));
+			Assert.Equal(5, apple.Position.z);
+			Play.Run("wait 60");
+			Near(-115, apple.Position.y);
+		}
+
+		[Fact]
+		public void MouthsTakeOnlySlowFoodWithinTheirRadius() {
+			// Let go 70 beside the mouth (radius 65): it falls past.
+			Play.Scene("food", "wait 2");
+			Play.Run(Carry(Apple, "322 484"));
+			var apple = Get<FoodItem>("Food/Apple");
+			Assert.Contains("sound: Land (Land)", Until(() => apple.IsSquishing));
+			Assert.True(apple.gameObject.activeSelf);
+			Until(() => Guest.State == States.Idle, 20);
+			// Flung down through the mouth at 30 a frame (limit 15): it flies through.
+			Play.Scene("food", "wait 2", "touch " + Apple, "wait 2", "touch 252 564", "wait 30", "touch 252 414", "wait 1", "release");
+			apple = Get<FoodItem>("Food/Apple");
+			Assert.Contains("sound: Land (Land)", Until(() => apple.IsSquishing));
+			Assert.Equal(ActivityItem.STATE_FREE, apple.State);
+			Until(() => Guest.State == States.Idle, 20);
+		}
+
+		[Fact]
+		public void DrinkingLastsWhileHeldEmptiesTheCupAndWaitsForTheChewing() {
+			Play.Scene("food", "wait 2", "touch " + GuestCup, "wait 260");
+			var drink = Get<Drink>("Food/GuestDrink");
+			Assert.Equal(States.Drink, Guest.State);
+			Assert.True(drink.IsEmpty);
+			Assert.Equal(0, drink.StrawLiquidScale);
+			Assert.Equal(drink.StrawLiquidTop.position, drink.StrawLiquid.position);
+			Near(180, drink.StrawLiquid.localEulerAngles.z);
+			Play.Run("release", "wait 1");
+			Until(() => Guest.State == States.DrinkOut, 1);
+			// The cup taken while the guest chews: the drink starts only after the chewing's frame 10.
+			Play.Scene("food", "wait 2");
+			Play.Run(Carry(Apple, GuestMouth).Concat(new[] { "wait 12", "touch " + GuestCup, "wait 2" }).ToArray());
+			Assert.Equal(States.Eat, Guest.State);
+			Until(() => Guest.State != States.Eat, 20);
+			Assert.Equal(States.DrinkIn, Guest.State);
+			Assert.InRange(Guest.MeshSet.FindAnimator("Eat").CurrentIndex, 11, 18);
+		}
+
+		[Fact]
+		public void OnlyFriendsWhoAteOrDrankBurpThenBothLaugh() {
+			var dropAll = Carry(Cookie, PastEdge, 20).Concat(new[] { "wait 5" }).Concat(Carry(Apple, PastEdge, 20))
+				.Concat(new[] { "wait 5" }).Concat(Carry(Sandwich, PastEdge, 20)).ToArray();
+			var text = Play.Scene("food", "wait 2") + Play.Run(dropAll);
+			text += Until(() => Guest.IsFinishedLaugh && Host.IsFinishedLaugh);
+			Assert.DoesNotContain("Burp", text);
+			Assert.Equal(2, Count(text, "sound: Laugh (AudioManager)"));
+			Assert.Contains("Loading scene: WorldScene", Play.Run("wait 61"));
+			// The guest drank first: the guest alone burps, then both laugh.
+			text = Play.Scene("food", "wait 2", "touch " + GuestCup, "wait 20", "release", "wait 80") + Play.Run(dropAll);
+			text += Until(() => Guest.IsFinishedLaugh && Host.IsFinishedLaugh);
+			Assert.Equal(1, Count(text, "sound: Burp (AudioManager)"));
+			Assert.True(Guest.IsFinishedBurp && !Host.IsFinishedBurp);
+			Assert.True(text.IndexOf("sound: Burp") < text.IndexOf("sound: Laugh"));
+			Assert.Equal(2, Count(text, "sound: Laugh (AudioManager)"));
 		}
 	}
 }
