@@ -39,6 +39,9 @@ namespace Friends.Tests {
 			Play.Scene("dishes", "wait 1");
 			var hose = Hose;
 			Assert.False(hose.Nozzle.TouchArea.enabled);
+			// Touched before Reveal, the nozzle is not taken.
+			Play.Run("touch 512 300", "wait 5", "release", "wait 1");
+			Assert.False(hose.Nozzle.IsGrabbed);
 			Assert.Null(GameObject.Find("Faucet/Joint"));
 			Assert.Equal(6, hose.Segments.Count);
 			Play.Run("send Faucet Reveal", "wait 120");
