@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: 2D colliders (shape tests only) and rigid bodies (velocity and gravity, no collisions).
+// Stand-in for Unity's engine: 2D colliders (shape tests only) and rigid bodies (velocity, gravity and linear drag, no collisions).
 using System;
 
 namespace UnityEngine
@@ -38,11 +38,13 @@ namespace UnityEngine
 		public Vector2 velocity;
 		public bool isKinematic;
 		public float gravityScale = 1f;
+		public float drag;
 
 		internal void Simulate(float dt)
 		{
 			if (isKinematic) return;
 			velocity += Physics2D.gravity * gravityScale * dt;
+			velocity *= 1f / (1f + dt * drag);
 			transform.position += (Vector3)(velocity * dt);
 		}
 	}

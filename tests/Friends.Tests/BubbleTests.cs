@@ -15,12 +15,9 @@ namespace Friends.Tests {
 
 		static string Clip(BubbleCharacter c) { return c.CurrentAnimator.name; }
 
-		// The finger on a world point (world (0, 0) is the screen's centre).
-		static string Touch(Vector3 p) { return FormattableString.Invariant($"touch {p.x + 512} {p.y + 384}"); }
-
 		static string Tap(int frames) { return Play.Run("touch 512 200", "wait 1", "release", "wait " + frames); }
 
-		// Runs frames until the condition holds (at most 200), returning what they printed.
+		// Runs frames till the condition holds (at most 200); returns what they printed.
 		static string Until(Func<bool> condition) {
 			var text = "";
 			for (int i = 0; i < 200 && !condition(); i++) text += Play.Run("wait 1");
@@ -28,10 +25,10 @@ namespace Friends.Tests {
 			return text;
 		}
 
-		// A bubble made at the loop, then let go with a nudge of the finger, before the wand makes another.
-		static Friends.Bubble.Bubble LetGoGently() {
-			Play.Run("touch 512 300", "wait 30", "touch 513 300", "wait 1", "release", "wait 1");
-			return Wand.ActiveBubbles.Single();
+		// A bubble made in the loop with the wand held still at screen x, then let go.
+		static Friends.Bubble.Bubble Make(int x) {
+			Play.Run("touch " + x + " 300", "wait 40", "release", "wait 5");
+			return Wand.ActiveBubbles.Last();
 		}
 
 		[Fact]
@@ -45,12 +42,15 @@ namespace Friends.Tests {
 				Assert.Same(bubble.transform, friend.Face.Target);
 				Assert.True(friend.Face.Enabled);
 			}
-			Play.Run("touch 530 300", "wait 2");
+			// A move of 40 points keeps it; a quick one of 100 breaks it off.
+			Play.Run("touch 552 300", "wait 20");
+			Assert.Same(bubble, Wand.Bubble);
+			Play.Run("touch 652 300", "wait 2");
 			Assert.True(bubble.IsFree);
 			Assert.Null(Wand.Bubble);
-			Assert.True(bubble.Rigidbody.velocity.x > 0);
-			Play.Run("release", "wait 30");
-			Assert.True(bubble.transform.position.x > 20);
+			Assert.True(bubble.Rigidbody.velocity.x > 8);
+			Play.Run("wait 20");
+			Assert.True(bubble.transform.position.x > 2);
 			Assert.NotEqual(1f, bubble.transform.localScale.x);
 		}
 
@@ -58,9 +58,8 @@ namespace Friends.Tests {
 		public void BubblesPopAtTheEndOfTheirLifeOffScreenOrOnTheTable() {
 			Play.Scene("bubble", "wait 1");
 			Example.Build.Set(Scene, "m_MinimumActionCount", -1);
-			var bubble = LetGoGently();
+			var bubble = Make(512);
 			bubble.Rigidbody.gravityScale = 0;
-			bubble.Rigidbody.velocity = Vector2.zero;
 			Assert.Equal("", Play.Run("wait 590"));
 			Assert.True(bubble.gameObject.activeSelf);
 			Assert.Contains("sound: Pop", Play.Run("wait 620"));
@@ -70,30 +69,30 @@ namespace Friends.Tests {
 			// Flung: gone once out of sight.
 			Play.Run("touch 512 300", "wait 30");
 			bubble = Wand.Bubble;
-			Assert.Contains("sound: Pop", Play.Run("touch 900 300", "wait 10", "release"));
+			Assert.Contains("sound: Pop", Play.Run("touch 900 300", "wait 2", "release", "wait 10"));
 			Assert.False(bubble.gameObject.activeSelf);
 
 			// On the table only after its first half second.
 			Play.Run("wait 60");
-			bubble = LetGoGently();
-			bubble.Rigidbody.gravityScale = 0;
-			bubble.transform.position = new Vector3(0, -320, -1);
-			Play.Run("wait 25");
+			bubble = Make(512);
+			bubble.transform.position = new Vector3(0, -3.2f, -1);
+			Play.Run("wait 20");
 			Assert.True(bubble.gameObject.activeSelf);
-			Assert.Contains("sound: Pop", Play.Run("wait 10"));
+			Assert.Contains("sound: Pop", Play.Run("wait 15"));
 		}
 
 		[Fact]
 		public void Job37_PoppingAFreeBubbleTheWatcherCelebratesTheOtherLaughs() {
-			// One bubble let go at the left, one at the right; the one held last is flung away on release,
-			// so each friend turns to the bubble nearer its mouth.
-			Play.Scene("bubble", "wait 1", "touch 312 300", "wait 40", "touch 310 300", "wait 2",
-				"touch 712 300", "wait 40", "touch 714 300", "wait 10", "release", "wait 20");
-			var left = Wand.ActiveBubbles.Single(b => b.transform.position.x < 0);
-			var right = Wand.ActiveBubbles.Single(b => b.transform.position.x > 0);
+			// One bubble let go at the left, one at the right; a third, flung off screen, pops, so each
+			// friend turns to the bubble nearer its mouth.
+			Play.Scene("bubble", "wait 1");
+			var left = Make(312);
+			var right = Make(712);
+			Play.Run("touch 512 300", "wait 40", "touch 512 500", "wait 1", "release", "wait 40");
 			Assert.Same(left.transform, Guest.Face.Target);
 			Assert.Same(right.transform, Host.Face.Target);
-			var text = Play.Run(Touch(left.transform.position), "wait 1");
+			// The finger on it (1 unit: 100 points).
+			var text = Play.Run("touch 312 " + (int)(left.transform.position.y * 100 + 384), "wait 1");
 			// The touch went to the bubble, not the wand.
 			Assert.Null(Wand.Touch);
 			text += Play.Run("release", "wait 1");
@@ -119,7 +118,7 @@ namespace Friends.Tests {
 
 		[Fact]
 		public void Job38_TheWandAtAMouthTheFriendBlowsTheOtherSaysOoh() {
-			// The loop on the guest's blow position, world (-210, -60).
+			// The loop on the guest's blow position, world (-2.1, -0.6).
 			Play.Scene("bubble", "wait 1", "touch 302 214");
 			Until(() => Guest.State == CharacterState.Blow);
 			var bubble = Wand.Bubble;
@@ -130,7 +129,6 @@ namespace Friends.Tests {
 			Until(() => Clip(Guest) == "BlowHold");
 			Until(() => Clip(Guest) == "BlowOut");
 			Assert.True(bubble.IsFree);
-			Assert.True(bubble.Rigidbody.velocity.x > 0);
 			Assert.Equal(CharacterState.Ooh, Host.State);
 			Assert.Same(bubble.transform, Host.Face.Target);
 			Play.Run("release");
@@ -138,13 +136,21 @@ namespace Friends.Tests {
 			Assert.Same(bubble.transform, Guest.Face.Target);
 			Until(() => Host.State == CharacterState.PuppetBubble);
 			Assert.Same(bubble.transform, Host.Face.Target);
+			// Blown well away from the mouth.
+			Assert.True(bubble.transform.position.x > -1.6f);
+
+			// Taken away mid-blow, the friend stops blowing.
+			Play.Run("touch 302 214");
+			Until(() => Clip(Guest) == "BlowIn");
+			Play.Run("release", "wait 2");
+			Assert.Equal(CharacterState.Idle, Guest.State);
 		}
 
 		[Fact]
 		public void Job39_AfterTheTimeoutGoodbyesThenTheBubblesGoAndTheHomeButtonLeaves() {
 			Play.Scene("bubble", "wait 1");
-			var bubble = LetGoGently();
-			var gui = Play.Run("wait 240", "gui");
+			var bubble = Make(512);
+			var gui = Play.Run("wait 236", "gui");
 			foreach (var line in new[] { "Bubble Scene", "Timeout (5.0s)", "Min Actions To Timeout: 1", "Current Action Count: 1", "Time Since Last Action: 4.0s" })
 				Assert.Contains(line, gui);
 			Play.Run("wait 70");

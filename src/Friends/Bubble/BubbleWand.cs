@@ -3,7 +3,7 @@
  * follows the finger while held and goes back to where it started when let go. While it is held
  * and not moving fast, a bubble from its pool forms in its LoopCenter child. Moving fast, or
  * letting go, breaks the bubble off with the wand's velocity. Held at a friend's blow position,
- * that friend blows the bubble off, away from its mouth.
+ * that friend blows the bubble off, away from its mouth; taken away before that, the friend stops.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -122,6 +122,9 @@ namespace Friends.Bubble
         {
             if( Touch != null && Touch.IsCancelledOrEnded )
                 Touch = null;
+            // Let go: the bubble leaves with the finger's last velocity, before the wand heads back.
+            if( Touch == null && Bubble )
+                BreakOff( Velocity / Time.deltaTime );
 
             // Per frame the wand closes a fifth of the gap to its target, like the watering can.
             var target = ( Touch != null ) ? TouchToWorldPoint( Touch ) : StartPosition;
@@ -132,7 +135,7 @@ namespace Friends.Bubble
             if( Bubble )
             {
                 Bubble.Transform.position = LoopCenter.position;
-                if( Touch == null || fast )
+                if( fast )
                     BreakOff( Velocity / Time.deltaTime );
                 else
                     UpdateBlow();
@@ -141,6 +144,12 @@ namespace Friends.Bubble
             {
                 CreateBubble();
             }
+
+            // A blow cut short (the bubble gone or off the mouth) ends; from the hold through BlowOut.
+            var scene = BubbleSceneController.Current;
+            foreach( var friend in new[] { scene.Guest, scene.Host } )
+                if( friend.State == BubbleCharacter.BubbleCharacterState.Blow && friend.CurrentAnimator != friend.BlowOutAnimator && !( Bubble && AtMouth( friend ) ) )
+                    friend.Idle();
         }
 
         protected void OnTouchDown( TouchArea touchArea, Touch touch )
@@ -186,7 +195,7 @@ namespace Friends.Bubble
             var scene = BubbleSceneController.Current;
             foreach( var friend in new[] { scene.Guest, scene.Host } )
             {
-                if( ( (Vector2)( LoopCenter.position - friend.MouthBlowTransform.position ) ).magnitude > Bubble.Radius )
+                if( !AtMouth( friend ) )
                     continue;
 
                 if( friend.IsBlowing )
@@ -202,6 +211,11 @@ namespace Friends.Bubble
                 }
                 return;
             }
+        }
+
+        private bool AtMouth( BubbleCharacter friend )
+        {
+            return ( (Vector2)( LoopCenter.position - friend.MouthBlowTransform.position ) ).magnitude <= Bubble.Radius;
         }
 
         private Vector3 TouchToWorldPoint( Touch touch )
