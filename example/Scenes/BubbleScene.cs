@@ -54,11 +54,12 @@ namespace Example {
 			B.Add<DevUI>(B.Obj("DevUI"));
 		}
 
-		// A friend: the hero-type parent, the character with its collider, clips, face, mouth and
-		// blow position (in front of the mouth, toward the middle: side 1 faces right).
+		// A friend: the hero-type parent in place, the character at its origin (the high five lifts it from
+		// there) with its collider, clips, face, mouth and blow position (in front of the mouth, toward
+		// the middle: side 1 faces right).
 		static void Friend(string parent, ActivateChildByHeroName.HeroTypes type, float x, float side) {
-			var root = B.Add<ActivateChildByHeroName>(B.Obj(parent), a => a.HeroType = type).transform;
-			var friend = B.Obj(type.ToString(), root, x, -1, 2);
+			var root = B.Add<ActivateChildByHeroName>(B.Obj(parent, null, x, -1, 2), a => a.HeroType = type).transform;
+			var friend = B.Obj(type.ToString(), root);
 			B.Add<BoxCollider2D>(friend, c => c.size = new Vector2(2, 3));
 			B.Add<MeshAnimatorDelegate>(friend);
 			var set = B.Add<MeshSet>(B.Obj("MeshSet", friend.transform)).transform;
