@@ -35,22 +35,28 @@ namespace Example {
 		static void Balloon(Transform scene, string name, float x) {
 			var balloon = B.Obj("Balloon" + name, scene, x, -2.8f);
 			var animators = B.Obj("Animators", balloon.transform).transform;
-			Anim(animators, "Base", 6, true, 0.3f, 0.2f).transform.localPosition = new Vector3(0, -0.65f, 0);
-			Anim(animators, "BaseDeflating", 6, true, 0.3f, 0.2f).transform.localPosition = new Vector3(0, -0.65f, 0);
+			// The pivot is the knot: the string hangs from it, the body rises above it as it fills.
+			Anim(animators, "Base", 6, true, 0.3f, 0.2f);
+			Anim(animators, "BaseDeflating", 6, true, 0.3f, 0.2f);
 			Anim(animators, "Deflated", 1, false, 0.8f, 0.4f);
-			Anim(animators, "Pop", 8, false, 1.4f, 1.6f);
-			Anim(animators, "Top", 1, false, 1f, 1.2f).transform.localScale = Vector3.one * 0.3f;
+			Body(Anim(animators, "Pop", 8, false), 1.4f, 1.6f);
+			Body(Anim(animators, "Top", 1, false), 1, 1.2f).transform.localScale = Vector3.one * 0.3f;
 			var sounds = B.Add<SoundSet>(B.Obj("Sounds", balloon.transform)).transform;
 			B.Sound(sounds, "Inflate", 4);
 			B.Sound(sounds, "Deflate", 2);
 			B.Sound(sounds, "Drop", 0.5f);
 			B.Sound(sounds, "Flight", 1);
-			var tail = B.Obj("Tail", balloon.transform, 0, -0.7f);
+			var tail = B.Obj("Tail", balloon.transform);
 			B.Add<LineRenderer>(tail);
 			B.Add<BalloonTailJoint>(B.Obj("Joint", tail.transform));
 			B.Add<BalloonTailSegment>(B.Obj("Segment", tail.transform));
 			B.Add<BalloonTail>(tail, t => { t.Length = 1.5f; t.NumSegments = 5; });
 			B.Add<BalloonController>(balloon);
+		}
+
+		static MeshAnimator Body(MeshAnimator animator, float w, float h) {
+			animator.GetComponent<Renderer>().localBounds = new Bounds(new Vector3(0, 0.1f + h / 2, 0), new Vector3(w, h, 0));
+			return animator;
 		}
 
 		// --- shared with the birdhouse ---

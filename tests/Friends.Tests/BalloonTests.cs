@@ -91,7 +91,7 @@ namespace Friends.Tests {
 		public void TheBalloonFollowsTheFingerOnlyPastTheThresholdAndItsStringKeepsItsLength() {
 			Play.Scene("balloon", "wait 2", "touch 512 104", "wait 5", "touch 612 204", "wait 5");
 			Assert.Equal(new Vector3(0, -2.8f, 0), Get<Transform>("BalloonGreen").position);
-			// Inflated, the point 0.1 above its centre goes to the finger at (1, -1.8).
+			// Inflated, the point 0.1 above its knot goes to the finger at (1, -1.8).
 			Play.Run("wait 150");
 			var p = Get<Transform>("BalloonGreen").position;
 			Near(1, p.x, 0.02f);
