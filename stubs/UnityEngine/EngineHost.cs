@@ -185,16 +185,20 @@ namespace UnityEngine
 				m = t.GetMethod(name, All, null, Type.EmptyTypes, null);
 			return s_Methods[(type, name)] = m;
 		}
-		// A method by name taking nothing or the value (SendMessage, StartCoroutine by name).
+		// A method by name (SendMessage, StartCoroutine by name): one taking the value when there is
+		// one, else one taking nothing.
 		internal static MethodInfo Find(Type type, string name, object value)
 		{
+			MethodInfo none = null;
 			for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 				foreach (var m in t.GetMethods(All))
 				{
 					var ps = m.GetParameters();
-					if (m.Name == name && (ps.Length == 0 || ps.Length == 1 && (value == null || ps[0].ParameterType.IsInstanceOfType(value)))) return m;
+					if (m.Name != name) continue;
+					if (ps.Length == 1 && value != null && ps[0].ParameterType.IsInstanceOfType(value)) return m;
+					if (ps.Length == 0 && none == null) none = m;
 				}
-			return null;
+			return none;
 		}
 		// A script's exception is logged and the frame goes on, as in Unity.
 		internal static object Run(object target, MethodInfo m, object[] args)
