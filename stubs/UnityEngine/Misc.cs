@@ -60,16 +60,6 @@ namespace UnityEngine
 		}
 	}
 
-	public static class Application
-	{
-		// OnApplicationQuit to every script on an active object, then the scene is torn down.
-		public static void Quit()
-		{
-			foreach (var b in EngineHost.Behaviours()) if (b.gameObject.activeInHierarchy) EngineHost.Call(b, "OnApplicationQuit");
-			foreach (var go in EngineHost.s_Objects.ToArray()) if ((object)go.transform.m_Parent == null) Object.DestroyImmediate(go);
-		}
-	}
-
 	public sealed class SerializeField : Attribute { }
 	public sealed class HideInInspector : Attribute { }
 	public class PropertyAttribute : Attribute { }
