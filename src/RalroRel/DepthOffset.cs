@@ -136,17 +136,30 @@ namespace RalroRel
                 Apply(inverted);
             }
         }
+        private static Dictionary<string, Material> s_Originals = new Dictionary<string, Material>();
         private string NameToGUID(string name)
         {
-            return null;
+            int start = name.IndexOf("(guid:");
+            return start < 0 ? null : name.Substring(start + 6, name.IndexOf(')', start) - start - 6);
         }
         private string MaterialToGUID(Material material)
         {
-            return String.Empty;
+            foreach (KeyValuePair<string, Material> pair in s_Originals)
+            {
+                if (pair.Value == material)
+                {
+                    return pair.Key;
+                }
+            }
+            string guid = Guid.NewGuid().ToString();
+            s_Originals[guid] = material;
+            return guid;
         }
         private Material GetMaterialAsset(Material material)
         {
-            return material;
+            Material original;
+            string guid = NameToGUID(material.name);
+            return guid != null && s_Originals.TryGetValue(guid, out original) ? original : material;
         }
         private Material GetMaterialInstance(Material material)
         {

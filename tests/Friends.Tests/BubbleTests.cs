@@ -162,7 +162,10 @@ namespace Friends.Tests {
 			text += Until(() => Scene.State == State.Exit);
 			Assert.False(bubble.gameObject.activeSelf);
 			Assert.DoesNotContain("sound:", text);
-			Assert.Contains("Loading scene: WorldScene", Play.Run("wait 61"));
+			Play.Run("touch 512 300", "wait 10");
+			Assert.Null(Wand.Bubble);
+			Assert.Empty(Wand.ActiveBubbles);
+			Assert.Contains("Loading scene: WorldScene", Play.Run("release", "wait 51"));
 		}
 
 		[Fact]

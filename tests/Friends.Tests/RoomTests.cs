@@ -118,7 +118,9 @@ namespace Friends.Tests {
 			Assert.Equal(copies, paths.Select(Mat));
 			Assert.Equal(new[] { 20f, 10f, 40f }, copies.Select(m => m.GetFloat("_Offset")));
 			DepthOffset.RevertAll();
-			Assert.Equal(copies, paths.Select(Mat));
+			Assert.All(paths.Select(Mat), m => Assert.Same(shared, m));
+			DepthOffset.ApplyAll();
+			Assert.Empty(paths.Select(Mat).Intersect(copies.Append(shared)));
 		}
 
 		[Fact]

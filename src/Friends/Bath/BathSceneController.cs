@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using CalterelTouch;
  
 namespace Friends.Bath {
 	/// <summary>
@@ -261,6 +262,10 @@ namespace Friends.Bath {
 
 		private void DisableAllTouchAreas()
 		{
+			TouchArea[] areas = (TouchArea[])GameObject.FindObjectsOfType(typeof(TouchArea));
+			foreach (TouchArea area in areas) {
+				area.enabled = false;
+			}
 		}
 		
 		protected void OnStateWillChange (BathSceneControllerState oldState, BathSceneControllerState newState) {

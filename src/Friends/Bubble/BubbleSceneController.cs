@@ -1,6 +1,7 @@
 using Friends;
 using Friends.Buttons;
 using CalterelDebug;
+using CalterelTouch;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -439,6 +440,11 @@ namespace Friends.Bubble
 
 		private void DisableAllTouchAreas()
 		{
+			TouchArea[] areas = (TouchArea[])GameObject.FindObjectsOfType(typeof(TouchArea));
+			foreach (TouchArea area in areas)
+			{
+				area.enabled = false;
+			}
 		}
 
 		#endregion
