@@ -65,17 +65,24 @@ namespace Example {
 		}
 
 		/// <summary>
-		/// Position, scale, z rotation, active flag and each component's State.
+		/// Position, scale, z rotation, active flag, layer, each component's State, the
+		/// AudioSource's volume and the renderer's material with its _Offset.
 		/// </summary>
 		public static string Show(string path) {
 			var go = Find(path);
 			var t = go.transform;
-			var text = string.Format(CultureInfo.InvariantCulture, "{0} pos=({1:0.##}, {2:0.##}, {3:0.##}) scale=({4:0.##}, {5:0.##}) rot={6:0.#} active={7}",
-				path, t.position.x, t.position.y, t.position.z, t.localScale.x, t.localScale.y, t.eulerAngles.z, go.activeInHierarchy);
+			var text = string.Format(CultureInfo.InvariantCulture, "{0} pos=({1:0.##}, {2:0.##}, {3:0.##}) scale=({4:0.##}, {5:0.##}) rot={6:0.#} active={7} layer={8}",
+				path, t.position.x, t.position.y, t.position.z, t.localScale.x, t.localScale.y, t.eulerAngles.z, go.activeInHierarchy, go.layer);
 			foreach (var c in go.GetComponents<Component>()) {
 				var state = c.GetType().GetProperty("State", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 				if (state != null) text += " " + c.GetType().Name + ".State=" + state.GetValue(c, null);
 			}
+			var audio = go.GetComponent<AudioSource>();
+			if (audio) text += string.Format(CultureInfo.InvariantCulture, " volume={0:0.##}", audio.volume);
+			var renderer = go.GetComponent<Renderer>();
+			var material = renderer ? renderer.sharedMaterial : null;
+			if (material && material.HasProperty("_Offset"))
+				text += string.Format(CultureInfo.InvariantCulture, " material={0} _Offset={1:0.##}", material.name, material.GetFloat("_Offset"));
 			return text;
 		}
 	}
