@@ -1,4 +1,4 @@
-// Stand-in for the maker's touch library: turns the engine's touches (or the mouse) into Touch objects and hands them out.
+// Stand-in for the maker's touch library: turns the engine's touches into Touch objects and hands them out.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -112,17 +112,9 @@ namespace CalterelTouch {
 
 		void Update() {
 			var seen = new List<int>();
-			if (Input.touchCount > 0) {
-				foreach (var t in Input.touches) {
-					seen.Add(t.fingerId);
-					Feed(t.fingerId, t.position, t.phase);
-				}
-			} else if (Input.GetMouseButton(0) || Input.GetMouseButtonUp(0)) {
-				Vector2 position = Input.mousePosition;
-				Touch known;
-				var moved = !m_Touches.TryGetValue(-1, out known) || known.Position != position;
-				seen.Add(-1);
-				Feed(-1, position, Input.GetMouseButtonDown(0) ? TouchPhase.Began : Input.GetMouseButtonUp(0) ? TouchPhase.Ended : moved ? TouchPhase.Moved : TouchPhase.Stationary);
+			foreach (var t in Input.touches) {
+				seen.Add(t.fingerId);
+				Feed(t.fingerId, t.position, t.phase);
 			}
 			foreach (var id in new List<int>(m_Touches.Keys)) {
 				if (!seen.Contains(id)) Feed(id, m_Touches[id].Position, TouchPhase.Canceled);

@@ -7,12 +7,11 @@ namespace UnityEngine
 	public class AudioClip : Object
 	{
 		public int samples { get; private set; }
-		public int channels { get; private set; }
 		public int frequency { get; private set; }
 		public float length { get { return (float)samples / frequency; } }
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
 		{
-			return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+			return new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
 		}
 	}
 
@@ -26,10 +25,9 @@ namespace UnityEngine
 		static List<AudioSource> s_Delayed = new List<AudioSource>();
 
 		public bool isPlaying { get { return m_Playing && clip && (loop || Time.time < m_Start + clip.length); } }
-		// Seconds into the clip; 0 until a delayed start.
+		// Seconds into the clip.
 		public float time
 		{
-			get { return isPlaying ? Math.Max(0f, Time.time - m_Start) % clip.length : m_Time; }
 			set { m_Time = value; m_Start = Time.time - value; }
 		}
 		public void Play() { PlayDelayed(0f); }

@@ -7,19 +7,13 @@ namespace UnityEngine
 		public Color backgroundColor = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
 		public RenderTexture targetTexture;
 
-		// Unity's main camera is the one tagged MainCamera; here that tag, the name "Main Camera", else the first.
+		// Unity's main camera is the one tagged MainCamera; here the one named "Main Camera".
 		public static Camera main
 		{
 			get
 			{
-				Camera first = null;
-				foreach (var c in FindObjectsOfType<Camera>())
-					if (c.enabled)
-					{
-						if (c.gameObject.tag == "MainCamera" || c.name == "Main Camera") return c;
-						if (first == null) first = c;
-					}
-				return first;
+				foreach (var c in FindObjectsOfType<Camera>()) if (c.enabled && c.name == "Main Camera") return c;
+				return null;
 			}
 		}
 		public int pixelWidth { get { return targetTexture ? targetTexture.width : Screen.width; } }

@@ -38,7 +38,7 @@ namespace UnityEngine
 					if (go.activeInHierarchy) foreach (var c in go.m_Components.ToArray()) if (c is Rigidbody2D) ((Rigidbody2D)c).Simulate(Time.deltaTime);
 				foreach (var b in Behaviours()) if (b.m_Live && b.m_Started) Call(b, "Update");
 				foreach (var c in s_Coroutines.ToArray())
-					if (!c.m_Done && c.m_Inner == null && FrameCount > c.m_Frame && Time.time >= c.m_Until - Epsilon) Resume(c);
+					if (!c.m_Done && FrameCount > c.m_Frame && Time.time >= c.m_Until - Epsilon) Resume(c);
 				foreach (var i in s_Invokes.ToArray())
 					if (Time.time >= i.Due - Epsilon && s_Invokes.Remove(i) && i.Owner && i.Owner.gameObject.activeInHierarchy)
 					{
@@ -62,10 +62,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (var go in s_Objects) MarkDead(go);
-			foreach (var o in s_Resources.Values)
-				if (o is GameObject) MarkDead((GameObject)o);
-				else if (o is Component) MarkDead(((Component)o).gameObject);
-				else o.m_Destroyed = true;
+			foreach (var o in s_Resources.Values) MarkDead((GameObject)o);
 			foreach (var c in s_Coroutines) c.m_Done = true;
 			s_Objects.Clear();
 			s_Doomed.Clear();
@@ -76,7 +73,6 @@ namespace UnityEngine
 			FrameCount = 0;
 			Input.Reset();
 			Screen.SetResolution(1024, 768, false);
-			Random.InitState(1);
 		}
 		static void MarkDead(GameObject go)
 		{
@@ -88,13 +84,11 @@ namespace UnityEngine
 		public static void TouchDown(Vector2 screen) { Input.Down(screen); }
 		public static void Release() { Input.Up(); }
 
-		// A registered GameObject (or a component's object) becomes an asset, a prefab: out of the
-		// scene, no more messages; Resources.Load hands it out for Instantiate.
-		public static void RegisterResource(string path, Object asset)
+		// A registered GameObject becomes an asset, a prefab: out of the scene, no more messages;
+		// Resources.Load hands it out for Instantiate.
+		public static void RegisterResource(string path, GameObject go)
 		{
-			s_Resources[path] = asset;
-			var go = asset is Component ? ((Component)asset).gameObject : asset as GameObject;
-			if (go == null) return;
+			s_Resources[path] = go;
 			if ((object)go.transform.m_Parent != null) go.transform.m_Parent.m_Children.Remove(go.transform);
 			go.transform.m_Parent = null;
 			go.m_Asset = true;
@@ -213,23 +207,22 @@ namespace UnityEngine
 		}
 		internal static void Start(MonoBehaviour b, object result)
 		{
-			if (b != null && result is IEnumerator) StartCoroutine(b, (IEnumerator)result, null);
+			if (b != null && result is IEnumerator) StartCoroutine(b, (IEnumerator)result);
 		}
 
-		internal static Coroutine StartCoroutine(MonoBehaviour b, IEnumerator routine, string method)
+		internal static Coroutine StartCoroutine(MonoBehaviour b, IEnumerator routine)
 		{
 			if (!b.gameObject.activeInHierarchy)
 			{
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + b.name + "' is inactive!");
 				return null;
 			}
-			var c = new Coroutine { m_Owner = b, m_Routine = routine, m_Method = method };
+			var c = new Coroutine { m_Owner = b, m_Routine = routine };
 			s_Coroutines.Add(c);
 			Resume(c);
 			return c;
 		}
-		// Runs to the next yield: null waits a frame, WaitForSeconds its time, an IEnumerator or
-		// Coroutine until that one ends.
+		// Runs to the next yield: null waits a frame, WaitForSeconds its time.
 		static void Resume(Coroutine c)
 		{
 			while (!c.m_Done)
@@ -242,17 +235,13 @@ namespace UnityEngine
 				{
 					c.m_Done = true;
 					s_Coroutines.Remove(c);
-					var outer = c.m_Outer;
-					if (outer != null && outer.m_Inner == c) { outer.m_Inner = null; Resume(outer); }
 					return;
 				}
 				var y = c.m_Routine.Current;
 				// Between frames (a host's call) the next frame is the one after this.
 				c.m_Frame = s_InFrame ? FrameCount : FrameCount - 1;
 				c.m_Until = y is WaitForSeconds ? Time.time + ((WaitForSeconds)y).m_Seconds : 0;
-				var inner = y is IEnumerator ? StartCoroutine(c.m_Owner, (IEnumerator)y, null) : y as Coroutine;
-				if (inner == null) return;
-				if (!inner.m_Done) { inner.m_Outer = c; c.m_Inner = inner; return; }
+				return;
 			}
 		}
 		internal static void StopCoroutines(MonoBehaviour b, Predicate<Coroutine> match)

@@ -17,12 +17,10 @@ namespace UnityEngine
 		public static void Label(string text, params GUILayoutOption[] options) { Console.WriteLine(text); }
 		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
 		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
-		public static void BeginArea(Rect screenRect) { }
 		public static void BeginArea(Rect screenRect, GUIStyle style) { }
 		public static void EndArea() { }
 		public static void BeginHorizontal(params GUILayoutOption[] options) { }
 		public static void EndHorizontal() { }
 		public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
-		public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
 	}
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
 		internal bool m_Active = true, m_Keep, m_Asset;
 		readonly Transform m_Transform;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -22,10 +21,7 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return m_Transform; } }
-		public GameObject gameObject { get { return this; } }
 		public int layer { get; set; }
-		public string tag { get; set; } = "Untagged";
-		public bool CompareTag(string tag) { return this.tag == tag; }
 		public bool activeSelf { get { return m_Active; } }
 		public bool activeInHierarchy
 		{
@@ -86,7 +82,7 @@ namespace UnityEngine
 			if (!got && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
-		// By name, or by path "a/b" ("/a/b" from a root); active objects only.
+		// By name, or by path "a/b"; active objects only.
 		public static GameObject Find(string name)
 		{
 			var parts = name.Split('/');
@@ -96,7 +92,7 @@ namespace UnityEngine
 				int i = parts.Length;
 				var t = go.m_Transform;
 				while (i > 0 && (object)t != null && t.name == parts[i - 1]) { i--; t = t.m_Parent; }
-				if (i == 0 || i == 1 && parts[0] == "" && (object)t == null) return go;
+				if (i == 0) return go;
 			}
 			return null;
 		}

@@ -7,35 +7,29 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
 	public static class Input
 	{
 		static bool s_Down, s_Pressed, s_Released, s_On;
-		static Vector2 s_Host, s_Position, s_Delta;
+		static Vector2 s_Host, s_Position;
 		static TouchPhase s_Phase;
 
 		public static int touchCount { get { return s_On ? 1 : 0; } }
-		public static Touch[] touches { get { return s_On ? new[] { GetTouch(0) } : new Touch[0]; } }
-		public static Touch GetTouch(int index) { return new Touch { position = s_Position, deltaPosition = s_Delta, phase = s_Phase }; }
-		public static Vector3 mousePosition { get { return s_Position; } }
+		public static Touch[] touches { get { return s_On ? new[] { new Touch { position = s_Position, phase = s_Phase } } : new Touch[0]; } }
 		public static bool GetMouseButton(int button) { return button == 0 && s_On && s_Phase != TouchPhase.Ended; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && s_On && s_Phase == TouchPhase.Began; }
-		public static bool GetMouseButtonUp(int button) { return button == 0 && s_On && s_Phase == TouchPhase.Ended; }
 
-		internal static void Reset() { s_Down = s_Pressed = s_Released = s_On = false; s_Host = s_Position = s_Delta = Vector2.zero; }
+		internal static void Reset() { s_Down = s_Pressed = s_Released = s_On = false; s_Host = s_Position = Vector2.zero; }
 		internal static void Down(Vector2 position) { s_Host = position; if (!s_Down) s_Down = s_Pressed = true; }
 		internal static void Up() { if (s_Down) { s_Down = false; s_Released = true; } }
 		// Began the frame after a press, then Moved or Stationary, Ended the frame after the release, then gone.
 		internal static void NextFrame()
 		{
-			s_Delta = Vector2.zero;
 			if (s_On && s_Phase != TouchPhase.Ended)
 			{
-				s_Delta = s_Host - s_Position;
-				s_Phase = s_Released ? TouchPhase.Ended : s_Delta != Vector2.zero ? TouchPhase.Moved : TouchPhase.Stationary;
+				s_Phase = s_Released ? TouchPhase.Ended : s_Host != s_Position ? TouchPhase.Moved : TouchPhase.Stationary;
 				s_Released = false;
 				s_Position = s_Host;
 			}

@@ -7,7 +7,6 @@ namespace UnityEngine
 	{
 		public static float time { get { return EngineHost.FrameCount / 60f; } }
 		public static float deltaTime { get { return 1f / 60f; } }
-		public static int frameCount { get { return EngineHost.FrameCount; } }
 	}
 
 	public static class Screen
@@ -20,7 +19,6 @@ namespace UnityEngine
 	// The console is standard output, one line a message.
 	public static class Debug
 	{
-		public static void Log(object message) { Console.WriteLine(message); }
 		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
 		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
 		public static void LogException(Exception exception)
@@ -40,7 +38,6 @@ namespace UnityEngine
 			if (o is GameObject && typeof(Component).IsAssignableFrom(systemTypeInstance)) return ((GameObject)o).GetComponent(systemTypeInstance);
 			return systemTypeInstance.IsInstanceOfType(o) ? o : null;
 		}
-		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 	}
 
 	public struct LayerMask
@@ -63,18 +60,14 @@ namespace UnityEngine
 	public sealed class SerializeField : Attribute { }
 	public sealed class HideInInspector : Attribute { }
 	public class PropertyAttribute : Attribute { }
-	public class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-	public sealed class RangeAttribute : PropertyAttribute
-	{
-		public readonly float min, max;
-		public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
-	}
+	public class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
+	public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-	public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { menuItem = itemName; } public readonly string menuItem; }
+	public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
 }
 
 // DepthInvertedCheck names this namespace; one of Unity's types in it makes it exist.
 namespace UnityEngine.Rendering
 {
-	public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+	public enum ShadowCastingMode { }
 }

@@ -1,6 +1,5 @@
 // Stand-in for Unity's engine: Object, the base of engine objects (null once destroyed, Instantiate, Destroy, Find).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Serialization;
@@ -22,13 +21,10 @@ namespace UnityEngine
 		public override int GetHashCode() { return base.GetHashCode(); }
 		public override string ToString() { return m_Destroyed ? "null" : name + " (" + GetType().FullName + ")"; }
 
-		public static Object Instantiate(Object original) { return Clone(original, null, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, position, rotation); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, null); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, position, rotation); }
 
 		public static void Destroy(Object obj) { if (obj) EngineHost.s_Doomed.Add(obj); }
-		public static void DestroyImmediate(Object obj) { EngineHost.Kill(obj); }
 		public static void DontDestroyOnLoad(Object target)
 		{
 			var go = target is Component ? ((Component)target).gameObject : target as GameObject;
@@ -57,14 +53,7 @@ namespace UnityEngine
 		static Object Clone(Object original, Vector3? position, Quaternion? rotation)
 		{
 			var map = new Dictionary<Object, Object>();
-			var src = original is Component ? ((Component)original).gameObject : original as GameObject;
-			if (src == null)
-			{
-				var copy = (Object)New(original.GetType());
-				CopyFields(original, copy, map);
-				copy.name = original.name + "(Clone)";
-				return copy;
-			}
+			var src = original is Component ? ((Component)original).gameObject : (GameObject)original;
 			var pairs = new List<Component[]>();
 			var root = CloneTree(src, null, map, pairs);
 			foreach (var p in pairs) CopyFields(p[0], p[1], map);
@@ -77,7 +66,7 @@ namespace UnityEngine
 
 		static GameObject CloneTree(GameObject src, Transform parent, Dictionary<Object, Object> map, List<Component[]> pairs)
 		{
-			var go = new GameObject(src.name) { layer = src.layer, tag = src.tag };
+			var go = new GameObject(src.name) { layer = src.layer };
 			go.m_Active = src.m_Active;
 			Transform st = src.transform, t = go.transform;
 			map[src] = go;
@@ -133,26 +122,7 @@ namespace UnityEngine
 		{
 			Object o = v as Object, c;
 			if ((object)o != null) return map.TryGetValue(o, out c) ? c : o;
-			if (v == null || v is string || v is Delegate || v.GetType().IsValueType) return v;
-			var a = v as Array;
-			if (a != null)
-			{
-				if (a.Rank != 1) return v;
-				var r = (Array)a.Clone();
-				if (!a.GetType().GetElementType().IsValueType) for (int i = 0; i < a.Length; i++) r.SetValue(Copy(a.GetValue(i), map), i);
-				return r;
-			}
-			var t = v.GetType();
-			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
-			{
-				var l = (IList)Activator.CreateInstance(t);
-				foreach (var e in (IList)v) l.Add(Copy(e, map));
-				return l;
-			}
-			if (!t.IsSerializable || t.IsGenericType) return v;
-			var n = New(t);
-			CopyFields(v, n, map);
-			return n;
+			return v;
 		}
 	}
 }

@@ -10,9 +10,8 @@ namespace UnityEngine
 
 	public abstract class Collider2D : Behaviour
 	{
-		public Vector2 offset;
 		internal Vector3 AbsScale { get { var s = transform.lossyScale; return new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)); } }
-		internal Vector3 Center { get { return transform.TransformPoint(offset); } }
+		internal Vector3 Center { get { return transform.position; } }
 		public abstract Bounds bounds { get; }
 		public bool OverlapPoint(Vector2 point) { return enabled && gameObject.activeInHierarchy && Inside(point); }
 		internal abstract bool Inside(Vector2 p);

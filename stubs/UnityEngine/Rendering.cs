@@ -43,7 +43,6 @@ namespace UnityEngine
 					m_Material = m_Instance = new Material(m_Material) { name = m_Material.name + " (Instance)" };
 				return m_Material;
 			}
-			set { m_Material = value; }
 		}
 	}
 
@@ -51,7 +50,6 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		public bool useWorldSpace = true;
 		Vector3[] m_Positions = new Vector3[0];
 
 		public void SetVertexCount(int count) { Array.Resize(ref m_Positions, count); }
@@ -61,9 +59,8 @@ namespace UnityEngine
 			get
 			{
 				if (m_Positions.Length == 0) return new Bounds(transform.position, Vector3.zero);
-				Func<Vector3, Vector3> w = p => useWorldSpace ? p : transform.TransformPoint(p);
-				var b = new Bounds(w(m_Positions[0]), Vector3.zero);
-				foreach (var p in m_Positions) b.Encapsulate(w(p));
+				var b = new Bounds(m_Positions[0], Vector3.zero);
+				foreach (var p in m_Positions) b.Encapsulate(p);
 				return b;
 			}
 		}
@@ -91,8 +88,8 @@ namespace UnityEngine
 		public float GetFloat(string name) { float v; m_Floats.TryGetValue(name, out v); return v; }
 	}
 
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum FilterMode { Point, Bilinear }
+	public enum TextureFormat { ARGB32 = 5 }
 	public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
 
 	public class Texture : Object
@@ -117,7 +114,6 @@ namespace UnityEngine
 
 	public class Texture2D : Texture
 	{
-		public Texture2D(int width, int height) : base(width, height) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : base(width, height) { }
 		// Copies a block of the active render target (origin bottom left) to destX, destY.
 		public void ReadPixels(Rect source, int destX, int destY)

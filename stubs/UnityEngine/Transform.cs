@@ -51,7 +51,6 @@ namespace UnityEngine
 		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 
 		public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
-		public void SetParent(Transform parent) { SetParent(parent, true); }
 		public void SetParent(Transform parent, bool worldPositionStays)
 		{
 			Vector3 p = position, s = lossyScale;

@@ -3,19 +3,15 @@ using CalterelEngine;
 using Friends.Balloon;
 using UnityEngine;
 using Xunit;
+using static Friends.Tests.Play;
 
 namespace Friends.Tests {
 	public class BalloonTests {
 		const string Scene = "BalloonSceneController/";
 
-		static T Get<T>(string path) { return GameObject.Find(Scene + path).GetComponent<T>(); }
 		static HeroController Guest { get { return Get<HeroController>("Guests/Guest"); } }
 		static HeroController Host { get { return Get<HeroController>("Hosts/Host"); } }
 		static string Show(string path) { return Play.Run("show " + Scene + path); }
-
-		static void Near(float expected, float actual, float within = 0.01f) {
-			Assert.True(Math.Abs(expected - actual) <= within, "expected " + expected + ", got " + actual);
-		}
 
 		// The deflated balloons lie at x -1.5, 0 and 1.5, y -2.8: screen x 362, 512, 662, y 104.
 		[Fact]
@@ -100,7 +96,7 @@ namespace Friends.Tests {
 			var tail = Get<Transform>("BalloonGreenTail");
 			Near(Get<Transform>("BalloonGreen").position.y - 0.01f, tail.Find("Joint0").position.y, 0.001f);
 			for (int i = 0; i < 5; i++) {
-				Near(0.3f, Vector3.Distance(tail.Find("Joint" + i).position, tail.Find("Joint" + (i + 1)).position), 0.001f);
+				Near(0.3f, (tail.Find("Joint" + i).position - tail.Find("Joint" + (i + 1)).position).magnitude, 0.001f);
 			}
 		}
 

@@ -4,20 +4,16 @@ using CalterelEngine;
 using Friends.Birdhouse;
 using UnityEngine;
 using Xunit;
+using static Friends.Tests.Play;
 
 namespace Friends.Tests {
 	public class BirdhouseTests {
 		const string Scene = "SceneController/";
 
-		static T Get<T>(string path) { return GameObject.Find(Scene + path).GetComponent<T>(); }
 		static HeroController Guest { get { return Get<HeroController>("Guests/Guest"); } }
 		static HeroController Host { get { return Get<HeroController>("Hosts/Host"); } }
 		static NailController Left { get { return Get<NailController>("Birdhouse/NailLeft"); } }
 		static SceneController Controller { get { return GameObject.Find("SceneController").GetComponent<SceneController>(); } }
-
-		static void Near(float expected, float actual, float within = 0.001f) {
-			Assert.True(Math.Abs(expected - actual) <= within, "expected " + expected + ", got " + actual);
-		}
 
 		// The left nail's top is at (-0.7, 1.45), screen x 442; the hammer's head is 0.5 above the
 		// finger. A stroke lifts the head a unit over the nail, then brings it down onto the top.
@@ -39,10 +35,10 @@ namespace Friends.Tests {
 			Assert.Equal(NailState.Drive, Left.State);
 			Assert.NotEqual(1, Left.transform.localScale.y);
 			Play.Run("wait 24");
-			Near(1.3f - 0.4f * 0.3f, Left.transform.position.y);
+			Near(1.3f - 0.4f * 0.3f, Left.transform.position.y, 0.001f);
 			Play.Run(Strokes(442, 2));
 			Assert.Equal(NailState.Complete, Left.State);
-			Near(1, Left.transform.position.y);
+			Near(1, Left.transform.position.y, 0.001f);
 			Assert.False(Left.GetComponent<Renderer>().enabled);
 		}
 
@@ -88,12 +84,12 @@ namespace Friends.Tests {
 			Play.Run("wait 30", "send " + Scene + "Guests/Guest Laugh", "send " + Scene + "Hosts/Host HighFive", "wait 12");
 			Assert.Same(Guest.LaughAnimator, Guest.CurrentAnimator);
 			// The high five slides the host to x 1.28, 0.35 up, and back.
-			Near(1.28f, Host.transform.position.x);
-			Near(-1.4f + 0.35f, Host.transform.position.y);
+			Near(1.28f, Host.transform.position.x, 0.001f);
+			Near(-1.4f + 0.35f, Host.transform.position.y, 0.001f);
 			Play.Run("wait 20");
 			Assert.Equal(HeroState.Idle, Guest.State);
 			Assert.Equal(HeroState.Idle, Host.State);
-			Near(3.4f, Host.transform.position.x);
+			Near(3.4f, Host.transform.position.x, 0.001f);
 			// Puppet through HeroHelper: the hammer reaches both heroes and both look at it.
 			Play.Run("touch 100 100", "wait 10");
 			var looking = 0;
@@ -108,16 +104,16 @@ namespace Friends.Tests {
 			Assert.False(Left.Drive(0.4f));
 			Play.Run("wait 25");
 			Assert.Equal(NailState.Idle, Left.State);
-			Near(1.3f - 0.12f, Left.transform.position.y);
+			Near(1.3f - 0.12f, Left.transform.position.y, 0.001f);
 			Left.Drive(0.4f);
 			Play.Run("wait 25");
-			Near(1.3f - 0.24f, Left.transform.position.y);
+			Near(1.3f - 0.24f, Left.transform.position.y, 0.001f);
 			Assert.Equal(NailState.Idle, Left.State);
 			// From 0.8, past half: the next hit finishes it, whatever its amount.
 			Left.Drive(0.1f);
 			Play.Run("wait 20");
 			Assert.Equal(NailState.Complete, Left.State);
-			Near(1, Left.transform.position.y);
+			Near(1, Left.transform.position.y, 0.001f);
 			Assert.False(Left.Drive(0.4f));
 		}
 
@@ -126,10 +122,10 @@ namespace Friends.Tests {
 			// Up from the floor onto the nail, then down while still on it: no hit.
 			Play.Scene("birdhouse", "wait 2", "touch 442 434", "wait 30", "touch 442 479", "wait 30");
 			Assert.Equal(NailState.Idle, Left.State);
-			Near(1.3f, Left.transform.position.y);
+			Near(1.3f, Left.transform.position.y, 0.001f);
 			// Off and back down: one hit, and none more while the head rests on it.
 			Play.Run("touch 442 584", "wait 20", "touch 442 479", "wait 90");
-			Near(1.3f - 0.12f, Left.transform.position.y);
+			Near(1.3f - 0.12f, Left.transform.position.y, 0.001f);
 		}
 
 		[Fact]

@@ -3,6 +3,7 @@ using System.Linq;
 using Friends.Bubble;
 using UnityEngine;
 using Xunit;
+using static Friends.Tests.Play;
 using CharacterState = Friends.Bubble.BubbleCharacter.BubbleCharacterState;
 using State = Friends.Bubble.BubbleSceneController.BubbleSceneControllerState;
 
@@ -16,14 +17,6 @@ namespace Friends.Tests {
 		static string Clip(BubbleCharacter c) { return c.CurrentAnimator.name; }
 
 		static string Tap(int frames) { return Play.Run("touch 512 200", "wait 1", "release", "wait " + frames); }
-
-		// Runs frames till the condition holds (at most 200); returns what they printed.
-		static string Until(Func<bool> condition) {
-			var text = "";
-			for (int i = 0; i < 200 && !condition(); i++) text += Play.Run("wait 1");
-			Assert.True(condition());
-			return text;
-		}
 
 		// A bubble made in the loop with the wand held still at screen x, then let go.
 		static Friends.Bubble.Bubble Make(int x) {

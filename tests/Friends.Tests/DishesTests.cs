@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Friends.Tests.Play;
 using S = DishWasher.States;
 
 namespace Friends.Tests {
 	public class DishesTests {
-		static T Get<T>(string path) { return GameObject.Find(path).GetComponent<T>(); }
-
-		static void Near(float expected, float actual, float within = 0.5f) {
-			Assert.True(Math.Abs(expected - actual) <= within, "expected " + expected + ", got " + actual);
-		}
 
 		static DishWasher Guest { get { return Get<DishWasher>("Guests/Guest"); } }
 		static DishWasher Host { get { return Get<DishWasher>("Hosts/Host"); } }
@@ -46,7 +42,7 @@ namespace Friends.Tests {
 			Assert.Equal(6, hose.Segments.Count);
 			Play.Run("send Faucet Reveal", "wait 120");
 			Assert.True(hose.Nozzle.TouchArea.enabled);
-			Near(250, hose.StartSegment.StartJoint.Position.y);
+			Near(250, hose.StartSegment.StartJoint.Position.y, 0.5f);
 			foreach (var s in hose.Segments) {
 				Assert.Equal(s.StartJoint.Position, s.Position);
 				Near((s.EndJoint.Position - s.StartJoint.Position).magnitude, s.Scale, 0.01f);
@@ -55,7 +51,7 @@ namespace Friends.Tests {
 			Near(0, (hose.Nozzle.Position - hose.NozzleSegment.EndJoint.Position).magnitude, 0.01f);
 			Play.Run("send Faucet Retract", "wait 120");
 			Assert.False(hose.Nozzle.TouchArea.enabled);
-			Near(330, hose.StartSegment.StartJoint.Position.y);
+			Near(330, hose.StartSegment.StartJoint.Position.y, 0.5f);
 		}
 
 		[Fact]
@@ -69,8 +65,8 @@ namespace Friends.Tests {
 			Assert.Contains("sound: Faucet (Nozzle)", text);
 			Play.Run("wait 60");
 			// 1.5 nozzle heights (40) above the finger at world (0, -84).
-			Near(0, nozzle.Position.x);
-			Near(-24, nozzle.Position.y);
+			Near(0, nozzle.Position.x, 0.5f);
+			Near(-24, nozzle.Position.y, 0.5f);
 			Assert.Equal(0.5f, source.volume, 3);
 			Play.Run("release", "wait 1");
 			Assert.False(nozzle.IsGrabbed);
@@ -99,13 +95,13 @@ namespace Friends.Tests {
 		public void HoseDropsOnlyOnceTheHeldNozzleWentBelowMinus80() {
 			Revealed("touch 512 300", "wait 60");
 			var anchor = Hose.StartSegment.StartJoint;
-			Near(250, anchor.Position.y);
+			Near(250, anchor.Position.y, 0.5f);
 			Play.Run("touch 512 200", "wait 60");
-			Near(100, anchor.Position.y);
+			Near(100, anchor.Position.y, 0.5f);
 			Play.Run("touch 512 500", "wait 60");
-			Near(100, anchor.Position.y);
+			Near(100, anchor.Position.y, 0.5f);
 			Play.Run("release", "wait 80");
-			Near(250, anchor.Position.y);
+			Near(250, anchor.Position.y, 0.5f);
 		}
 
 		[Fact]
@@ -179,7 +175,7 @@ namespace Friends.Tests {
 			var meet = new Vector3(0, -50, 0);
 			Assert.Equal(meet, Guest.HighFiveMarker.position);
 			Assert.Equal(meet, Host.HighFiveMarker.position);
-			Assert.Equal(meet + Vector3.back, GameObject.Find("HighFiveBurst").transform.position);
+			Assert.Equal(meet - Vector3.forward, GameObject.Find("HighFiveBurst").transform.position);
 			Assert.True(GameObject.Find("HighFiveBurst").GetComponent<CalterelEngine.MeshAnimator>().IsPlaying);
 			Assert.Contains("sound: Clap", text);
 		}

@@ -3,6 +3,7 @@ using System.Linq;
 using CalterelTouch;
 using UnityEngine;
 using Xunit;
+using static Friends.Tests.Play;
 using States = FoodEater.States;
 
 namespace Friends.Tests {
@@ -11,25 +12,12 @@ namespace Friends.Tests {
 		const string Sandwich = "432 264", Apple = "512 269", Cookie = "632 244", GuestCup = "172 274";
 		const string GuestMouth = "252 484", HostMouth = "772 484", PastEdge = "960 500";
 
-		static T Get<T>(string path) { return GameObject.Find(path).GetComponent<T>(); }
 		static FoodEater Guest { get { return Get<FoodEater>("Guests/Guest"); } }
 		static FoodEater Host { get { return Get<FoodEater>("Hosts/Host"); } }
-
-		static void Near(float expected, float actual, float within = 0.01f) {
-			Assert.True(Math.Abs(expected - actual) <= within, "expected " + expected + ", got " + actual);
-		}
 
 		// A child's carry: finger on the item, to the spot, held while the item catches up, lifted.
 		static string[] Carry(string from, string to, int hold = 30) {
 			return new[] { "touch " + from, "wait 2", "touch " + to, "wait " + hold, "release" };
-		}
-
-		// Runs frames until the condition holds; what they printed.
-		static string Until(Func<bool> done, int max = 300) {
-			var text = "";
-			for (int i = 0; i < max && !done(); i++) text += Play.Run("wait 1");
-			Assert.True(done(), "never happened");
-			return text;
 		}
 
 		static int Count(string text, string line) { return text.Split('\n').Count(l => l.Trim() == line); }

@@ -2,16 +2,11 @@ using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static Friends.Tests.Play;
 using S = PlantWatcher.States;
 
 namespace Friends.Tests {
 	public class PlantTests {
-		static T Get<T>(string path) { return GameObject.Find(path).GetComponent<T>(); }
-
-		static void Near(float expected, float actual, float within = 0.5f) {
-			Assert.True(Math.Abs(expected - actual) <= within, "expected " + expected + ", got " + actual);
-		}
-
 		static void At(float x, float y, PlantWaterCan can) {
 			Near(x, can.Position.x, 0.05f);
 			Near(y, can.Position.y, 0.05f);
@@ -22,17 +17,6 @@ namespace Friends.Tests {
 		static PlantWaterCan Can { get { return Get<PlantWaterCan>("WaterCan"); } }
 		// The plant the stash chose.
 		static Plant Plant { get { return UnityEngine.Object.FindObjectOfType<Plant>(); } }
-
-		static string Heard = "";
-
-		// Runs frames until the condition holds; returns how many (fails after MAX). Output goes to Heard.
-		static int Until(Func<bool> done, int max = 600) {
-			for (int frames = 0; ; frames++) {
-				if (done()) return frames;
-				Assert.True(frames < max, "still waiting after " + max + " frames");
-				Heard += Play.Run("wait 1");
-			}
-		}
 
 		// Drops straight onto the plant; returns what that printed.
 		static string Water(Plant plant, int drops) {
@@ -51,10 +35,10 @@ namespace Friends.Tests {
 			// Halfway from its start (-300) to the watering height (-150): half tilted, no spray.
 			var text = Play.Run("touch 402 159", "wait 60");
 			Assert.Contains("sound: Grab (Grab)", text);
-			Near(40, can.Rotation);
+			Near(40, can.Rotation, 0.5f);
 			Assert.Equal(0, plant.HitCount);
 			Play.Run("touch 402 324", "wait 30");
-			Near(80, can.Rotation);
+			Near(80, can.Rotation, 0.5f);
 			int hits = plant.HitCount;
 			Assert.True(hits > 0);
 			Play.Run("wait 70");
@@ -119,7 +103,8 @@ namespace Friends.Tests {
 			Play.Run("wait 10");
 			Assert.Equal(S.LookIn, guest.State);
 			Assert.Same(plant.Transform, guest.Face.Target);
-			Assert.Equal(96, Until(() => guest.State == S.LookOut));
+			Until(() => guest.State == S.LookOut);
+			Assert.Equal(96, Frames);
 			Water(plant, 39);
 			Assert.Equal(Plant.States.Small, plant.State);
 			Water(plant, 1);
@@ -156,16 +141,17 @@ namespace Friends.Tests {
 		public void Job26_AfterTheLargePlantTheWatchersWaveAndTheHomeButtonLeaves() {
 			Play.Scene("plant", "wait 1");
 			var can = Can;
-			Heard = Water(Plant, 100);
-			var guest = Until(() => Guest.State == S.GoodbyeIn);
-			var host = guest + Until(() => Host.State == S.GoodbyeIn);
-			Assert.Equal(30, host - guest);
-			Until(() => !can.TouchArea.enabled);
+			var text = Water(Plant, 100) + Until(() => Guest.State == S.GoodbyeIn, 600);
+			text += Until(() => Host.State == S.GoodbyeIn);
+			Assert.Equal(30, Frames);
+			text += Until(() => !can.TouchArea.enabled);
 			Play.Run("touch 402 324", "wait 1");
 			Assert.False(can.IsGrabbed);
 			// The curtain takes 1 s: 60 frames after the host's goodbye ended.
-			Assert.Equal(59, Until(() => Heard.Contains("Loading scene: WorldScene")));
-			Assert.Equal(2, Heard.Split("sound: Bye").Length - 1);
+			text += Until(() => !can);
+			Assert.Equal(59, Frames);
+			Assert.Contains("Loading scene: WorldScene", text);
+			Assert.Equal(2, text.Split("sound: Bye").Length - 1);
 		}
 
 		[Fact]
@@ -185,7 +171,8 @@ namespace Friends.Tests {
 			Assert.Equal(S.Idle, guest.State);
 			// Both idle again: the guest waves once more than 2 s have passed.
 			Until(() => host.State == S.Idle, 40);
-			Assert.Equal(121, Until(() => guest.State == S.GoodbyeIn));
+			Until(() => guest.State == S.GoodbyeIn);
+			Assert.Equal(121, Frames);
 		}
 	}
 }

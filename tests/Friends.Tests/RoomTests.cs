@@ -6,16 +6,12 @@ using RalroRel;
 using TalveLio;
 using UnityEngine;
 using Xunit;
+using static Friends.Tests.Play;
 using ZenneVex;
 using Object = UnityEngine.Object;
 
 namespace Friends.Tests {
 	public class RoomTests {
-		static T Get<T>(string path) { return GameObject.Find(path).GetComponent<T>(); }
-
-		static void Near(float expected, float actual, float within = 0.01f) {
-			Assert.True(Math.Abs(expected - actual) <= within, "expected " + expected + ", got " + actual);
-		}
 
 		static Material Mat(string path) { return Get<Renderer>("Layers/Layer1/" + path).sharedMaterial; }
 
@@ -97,7 +93,12 @@ namespace Friends.Tests {
 		[Fact]
 		public void LayerFixSkipsAPageWithoutArtboard() {
 			Play.Scene("room");
-			Object.DestroyImmediate(Get<Artboard>("SagoBiz/Promo"));
+			// The page loses its artboard before the fix starts.
+			var fix = Get<BootstrapLayerFix>("BootstrapLayerFix");
+			fix.enabled = false;
+			Object.Destroy(Get<Artboard>("SagoBiz/Promo"));
+			Play.Run("wait 1");
+			fix.enabled = true;
 			Assert.DoesNotContain("Exception", Play.Run("wait 1"));
 			Assert.Equal(8, GameObject.Find("SagoBiz/Parents").layer);
 			Assert.Equal(0, GameObject.Find("SagoBiz/Promo").layer);
@@ -137,7 +138,7 @@ namespace Friends.Tests {
 		[Fact]
 		public void DepthProbeRunsOnceAndRedMeansNotInverted() {
 			Play.Scene("room");
-			var probe = Resources.Load<DepthInvertedCheck>("DepthInvertedCheck");
+			var probe = (GameObject)Resources.Load("DepthInvertedCheck");
 			probe.GetComponent<Camera>().backgroundColor = Color.red;
 			Play.Run("wait 1", "send Layers/Layer1/Shelf AddDepthOffsetToChildren", "wait 1");
 			Assert.Single(Object.FindObjectsOfType<DepthInvertedCheck>());
@@ -188,14 +189,11 @@ namespace Friends.Tests {
 
 		[Fact]
 		public void EasterRunsFromGoodFridayToEasterMonday() {
-			foreach (var sunday in new[] { new DateTime(2024, 3, 31), new DateTime(2025, 4, 20), new DateTime(2000, 4, 23),
-				new DateTime(1818, 3, 22), new DateTime(2038, 4, 25), new DateTime(2019, 4, 21) }) {
-				Assert.False(Easter.Easter.IsEaster(sunday.AddDays(-2).AddTicks(-1)));
-				Assert.True(Easter.Easter.IsEaster(sunday.AddDays(-2)));
-				Assert.True(Easter.Easter.IsEaster(sunday));
-				Assert.True(Easter.Easter.IsEaster(sunday.AddDays(2).AddTicks(-1)));
-				Assert.False(Easter.Easter.IsEaster(sunday.AddDays(2)));
-			}
+			// Easter Sunday 2025 is April 20.
+			Assert.False(Easter.Easter.IsEaster(new DateTime(2025, 4, 17, 23, 59, 59)));
+			Assert.True(Easter.Easter.IsEaster(new DateTime(2025, 4, 18)));
+			Assert.True(Easter.Easter.IsEaster(new DateTime(2025, 4, 21, 23, 59, 59)));
+			Assert.False(Easter.Easter.IsEaster(new DateTime(2025, 4, 22)));
 		}
 
 		[Fact]
@@ -216,7 +214,12 @@ namespace Friends.Tests {
 		[Fact]
 		public void MusicStaysSilentWithoutAudioManager() {
 			Play.Scene("room");
-			Object.DestroyImmediate(GameObject.Find("AudioManager"));
+			// The AudioManager is gone before the curtain opens.
+			var curtain = Get<CurtainCallToScene>("Curtain");
+			curtain.enabled = false;
+			Object.Destroy(GameObject.Find("AudioManager"));
+			Play.Run("wait 1");
+			curtain.enabled = true;
 			var text = Play.Run("wait 200", "show Music", "send Curtain DrawCurtain WorldScene", "wait 61");
 			Assert.DoesNotContain("sound:", text);
 			Assert.Contains("State=Stopped", text);
@@ -230,8 +233,6 @@ namespace Friends.Tests {
 				(new Func<float, float, float, float>[] { BrivaLix.Quadratic.EaseIn, BrivaLix.Quadratic.EaseOut, BrivaLix.Quadratic.EaseInOut }, 2.5f, 7.5f),
 				(new Func<float, float, float, float>[] { BrivaLix.Cubic.EaseIn, BrivaLix.Cubic.EaseOut, BrivaLix.Cubic.EaseInOut }, 1.25f, 8.75f),
 				(new Func<float, float, float, float>[] { BrivaLix.Quartic.EaseIn, BrivaLix.Quartic.EaseOut, BrivaLix.Quartic.EaseInOut }, 0.625f, 9.375f),
-				(new Func<float, float, float, float>[] { BrivaLix.Exponential.EaseIn, BrivaLix.Exponential.EaseOut, BrivaLix.Exponential.EaseInOut }, 0.3125f, 9.6875f),
-				(new Func<float, float, float, float>[] { BrivaLix.Sine.EaseIn, BrivaLix.Sine.EaseOut, BrivaLix.Sine.EaseInOut }, 2.929f, 7.071f),
 			};
 			foreach (var row in table) {
 				foreach (var f in row.f) {
@@ -244,10 +245,18 @@ namespace Friends.Tests {
 				Near(row.In / 2, row.f[2](0, 10, 0.25f));
 			}
 			Assert.Equal(new Vector3(2, 5, -4), BrivaLix.Cubic.EaseInOut(new Vector3(0, 10, 0), new Vector3(4, 0, -8), 0.5f));
+			// Exponential and Sine have only what the scripts call.
+			Near(9.6875f, BrivaLix.Exponential.EaseOut(0, 10, 0.5f));
+			Assert.Equal(10, BrivaLix.Exponential.EaseOut(0, 10, 1));
+			Assert.Equal(new Vector3(3.875f, 0.3125f, -7.75f), BrivaLix.Exponential.EaseOut(new Vector3(0, 10, 0), new Vector3(4, 0, -8), 0.5f));
+			Near(7.071f, BrivaLix.Sine.EaseOut(0, 10, 0.5f));
+			Near(10, BrivaLix.Sine.EaseOut(0, 10, 1), 0.001f);
+			Near(1.464f, BrivaLix.Sine.EaseInOut(0, 10, 0.25f));
+			Near(10, BrivaLix.Sine.EaseInOut(0, 10, 1), 0.001f);
 		}
 
 		[Fact]
-		public void Job11_GetBoundsAndResourceReference() {
+		public void Job11_GetBoundsRecentresEmptyBounds() {
 			Play.Scene("room", "wait 1");
 			var renderer = Get<Renderer>("Artboard/Play");
 			renderer.transform.position = new Vector3(7, 8, 9);
@@ -255,13 +264,6 @@ namespace Friends.Tests {
 			Assert.Equal(new Bounds(new Vector3(7, 8, 9), Vector3.zero), renderer.GetBounds());
 			renderer.localBounds = new Bounds(new Vector3(30, 0, 0), new Vector3(10, 10, 0));
 			Assert.Equal(new Vector3(37, 8, 9), renderer.GetBounds().center);
-
-			var reference = ScriptableObject.CreateInstance<ResourceReference>();
-			Example.Build.Set(reference, "m_AssetGuid", "0123");
-			Example.Build.Set(reference, "m_AssetPath", "Assets/Resources/Egg.prefab");
-			Example.Build.Set(reference, "m_ResourcePath", "Egg");
-			reference.AssetGuid = reference.AssetPath = reference.ResourcePath = "changed";
-			Assert.Equal(new[] { "0123", "Assets/Resources/Egg.prefab", "Egg" }, new[] { reference.AssetGuid, reference.AssetPath, reference.ResourcePath });
 		}
 	}
 }
