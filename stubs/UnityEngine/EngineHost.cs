@@ -225,24 +225,20 @@ namespace UnityEngine
 		// Runs to the next yield: null waits a frame, WaitForSeconds its time.
 		static void Resume(Coroutine c)
 		{
-			while (!c.m_Done)
+			bool more;
+			try { more = c.m_Routine.MoveNext(); }
+			catch (Exception e) { Debug.LogException(e); more = false; }
+			if (c.m_Done) return;
+			if (!more)
 			{
-				bool more;
-				try { more = c.m_Routine.MoveNext(); }
-				catch (Exception e) { Debug.LogException(e); more = false; }
-				if (c.m_Done) return;
-				if (!more)
-				{
-					c.m_Done = true;
-					s_Coroutines.Remove(c);
-					return;
-				}
-				var y = c.m_Routine.Current;
-				// Between frames (a host's call) the next frame is the one after this.
-				c.m_Frame = s_InFrame ? FrameCount : FrameCount - 1;
-				c.m_Until = y is WaitForSeconds ? Time.time + ((WaitForSeconds)y).m_Seconds : 0;
+				c.m_Done = true;
+				s_Coroutines.Remove(c);
 				return;
 			}
+			var y = c.m_Routine.Current;
+			// Between frames (a host's call) the next frame is the one after this.
+			c.m_Frame = s_InFrame ? FrameCount : FrameCount - 1;
+			c.m_Until = y is WaitForSeconds ? Time.time + ((WaitForSeconds)y).m_Seconds : 0;
 		}
 		internal static void StopCoroutines(MonoBehaviour b, Predicate<Coroutine> match)
 		{
