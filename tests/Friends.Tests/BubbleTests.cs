@@ -113,28 +113,28 @@ namespace Friends.Tests {
 		public void Job38_TheWandAtAMouthTheFriendBlowsTheOtherSaysOoh() {
 			// The loop on the guest's blow position, world (-2.1, -0.6).
 			Play.Scene("bubble", "wait 1", "touch 302 214");
-			Until(() => Guest.State == CharacterState.Blow);
+			Until(() => Guest.State == CharacterState.Blow, 200);
 			var bubble = Wand.Bubble;
 			Assert.Equal("BlowIn", Clip(Guest));
 			// Laughing is no reason to stop blowing.
 			Play.Run("send Guests/Guest Laugh", "wait 1");
 			Assert.Equal(CharacterState.Blow, Guest.State);
-			Until(() => Clip(Guest) == "BlowHold");
-			Until(() => Clip(Guest) == "BlowOut");
+			Until(() => Clip(Guest) == "BlowHold", 200);
+			Until(() => Clip(Guest) == "BlowOut", 200);
 			Assert.True(bubble.IsFree);
 			Assert.Equal(CharacterState.Ooh, Host.State);
 			Assert.Same(bubble.transform, Host.Face.Target);
 			Play.Run("release");
-			Until(() => Guest.State == CharacterState.PuppetBubble);
+			Until(() => Guest.State == CharacterState.PuppetBubble, 200);
 			Assert.Same(bubble.transform, Guest.Face.Target);
-			Until(() => Host.State == CharacterState.PuppetBubble);
+			Until(() => Host.State == CharacterState.PuppetBubble, 200);
 			Assert.Same(bubble.transform, Host.Face.Target);
 			// Blown well away from the mouth.
 			Assert.True(bubble.transform.position.x > -1.6f);
 
 			// Taken away mid-blow, the friend stops blowing.
 			Play.Run("touch 302 214");
-			Until(() => Clip(Guest) == "BlowIn");
+			Until(() => Clip(Guest) == "BlowIn", 200);
 			Play.Run("release", "wait 2");
 			Assert.Equal(CharacterState.Idle, Guest.State);
 		}
@@ -152,7 +152,7 @@ namespace Friends.Tests {
 			Assert.NotEqual(CharacterState.Goodbye, Host.State);
 			var text = Play.Run("wait 60");
 			Assert.Equal(CharacterState.Goodbye, Host.State);
-			text += Until(() => Scene.State == State.Exit);
+			text += Until(() => Scene.State == State.Exit, 200);
 			Assert.False(bubble.gameObject.activeSelf);
 			Assert.DoesNotContain("sound:", text);
 			Play.Run("touch 512 300", "wait 10");

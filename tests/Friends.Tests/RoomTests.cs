@@ -12,7 +12,6 @@ using Object = UnityEngine.Object;
 
 namespace Friends.Tests {
 	public class RoomTests {
-
 		static Material Mat(string path) { return Get<Renderer>("Layers/Layer1/" + path).sharedMaterial; }
 
 		[Fact]
@@ -246,13 +245,16 @@ namespace Friends.Tests {
 			}
 			Assert.Equal(new Vector3(2, 5, -4), BrivaLix.Cubic.EaseInOut(new Vector3(0, 10, 0), new Vector3(4, 0, -8), 0.5f));
 			// Exponential and Sine have only what the scripts call.
-			Near(9.6875f, BrivaLix.Exponential.EaseOut(0, 10, 0.5f));
+			foreach (var f in new Func<float, float, float, float>[] { BrivaLix.Exponential.EaseOut, BrivaLix.Sine.EaseOut, BrivaLix.Sine.EaseInOut }) {
+				Near(0, f(0, 10, 0), 0.001f);
+				Near(10, f(0, 10, 1), 0.001f);
+			}
 			Assert.Equal(10, BrivaLix.Exponential.EaseOut(0, 10, 1));
+			Near(9.6875f, BrivaLix.Exponential.EaseOut(0, 10, 0.5f));
 			Assert.Equal(new Vector3(3.875f, 0.3125f, -7.75f), BrivaLix.Exponential.EaseOut(new Vector3(0, 10, 0), new Vector3(4, 0, -8), 0.5f));
 			Near(7.071f, BrivaLix.Sine.EaseOut(0, 10, 0.5f));
-			Near(10, BrivaLix.Sine.EaseOut(0, 10, 1), 0.001f);
+			Near(5, BrivaLix.Sine.EaseInOut(0, 10, 0.5f));
 			Near(1.464f, BrivaLix.Sine.EaseInOut(0, 10, 0.25f));
-			Near(10, BrivaLix.Sine.EaseInOut(0, 10, 1), 0.001f);
 		}
 
 		[Fact]
