@@ -10,6 +10,10 @@ public class FoodItemController : ActivityItemController
 
     public override void OnItemExitScreen(ActivityItem item)
     {
+        if (!(item is FoodItem))
+        {
+            return;
+        }
         foreach (FoodEater eater in (item as FoodItem).FoodHeroes)
         {
             eater.OnFoodDiscarded(item as FoodItem);

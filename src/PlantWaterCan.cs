@@ -243,6 +243,7 @@ public class PlantWaterCan : MonoBehaviour
         get
         {
             var rotation = Rotation;
+            Rotation = 0f;
             var bounds = Bounds;
             Rotation = rotation;
             return bounds.center + bounds.extents.y * Vector3.down;

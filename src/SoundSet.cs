@@ -51,7 +51,7 @@ public class SoundSet : MonoBehaviour {
                     if (m_AudioSourcesByName.ContainsKey(name)) {
                         throw new InvalidOperationException(string.Format("SoundSet {0} contains duplicate key \"{1}\"", this, name));
                     }
-                    if (source.GetComponent<AudioSource>() == null) {
+                    if (source.clip == null) {
                         Debug.LogWarning(string.Format("AudioSource {0}.{1} contains no audio", this, name));
                     } else {
                         m_AudioSourcesByName.Add(name, source);

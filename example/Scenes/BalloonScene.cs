@@ -70,7 +70,7 @@ namespace Example {
 			B.Add<CurtainCallToScene>(B.Obj("Curtain"));
 		}
 
-		// A friend at local (0, 0) under its group, as the high five's offsets expect: a face, a
+		// A friend at local (0, 0) under its group: a face, a
 		// MeshAnimatorDelegate for the clips' sounds and a MeshSet of its clips.
 		internal static T Hero<T>(Transform scene, string group, string name, float x, float y) where T : Component {
 			var hero = B.Obj(name, B.Obj(group, scene, x, y).transform);

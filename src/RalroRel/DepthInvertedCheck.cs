@@ -138,7 +138,10 @@ namespace RalroRel
         private void CompleteCheck()
         {
             State = DepthInvertedCheckState.Complete;
-            OnComplete(IsInverted);
+            if (OnComplete != null)
+            {
+                OnComplete(IsInverted);
+            }
         }
     }
 }

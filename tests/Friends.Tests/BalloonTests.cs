@@ -31,6 +31,13 @@ namespace Friends.Tests {
 			Assert.Null(GameObject.Find(Scene + "BalloonGreenTail"));
 			Assert.Equal(2, text.Split("sound: Clap").Length - 1);
 			Assert.Equal(HeroState.Idle, Guest.State);
+			// A balloon without a string floats away all the same.
+			Play.Run("destroy " + Scene + "BalloonBlue/Tail", "wait 1");
+			var blue = Get<BalloonController>("BalloonBlue");
+			var tailless = UnityEngine.Object.Instantiate(blue);
+			tailless.transform.parent = blue.transform.parent;
+			Play.Run("destroy " + Scene + "BalloonBlue", "wait 1", "touch 662 104", "wait 100", "release", "wait 200");
+			Assert.True(tailless == null);
 		}
 
 		[Fact]
@@ -66,21 +73,25 @@ namespace Friends.Tests {
 		}
 
 		[Fact]
-		public void AnEmptyTouchIsIgnoredAnEarlyReleaseDeflatesALateOneFloats() {
+		public void AnEmptyTouchIsIgnoredAnEarlyReleaseShrinksBackALaterOneDeflatesAndDrops() {
 			var text = Play.Scene("balloon", "wait 2", "touch 800 600", "wait 5", "release", "wait 2");
 			Assert.DoesNotContain("sound:", text);
 			Assert.Equal(HeroState.Idle, Guest.State);
-			// Under 0.05 of the 4 s inflation (12 frames): back to Idle, only the deflated art shows.
-			Play.Run("touch 662 104", "wait 10", "release", "wait 2");
+			// Under 0.05 of the 4 s inflation (12 frames): it shrinks back to Idle, only the deflated art shows.
+			Play.Run("touch 662 104", "wait 10", "release", "wait 1");
+			Assert.Contains("State=DeflatingToIdle", Show("BalloonBlue"));
+			Play.Run("wait 20");
 			Assert.Contains("State=Idle", Show("BalloonBlue"));
 			Assert.True(GameObject.Find(Scene + "BalloonBlue/Animators/Deflated").activeSelf);
 			Assert.Null(GameObject.Find(Scene + "BalloonBlue/Animators/Top"));
-			// Past it, a release goes through Inflated (string attached, bounce) to Floating.
-			text = Play.Run("touch 662 104", "wait 20", "release", "wait 2");
+			// Past it but not full, a release deflates it; deflated it drops away and the watchers laugh.
+			text = Play.Run("touch 662 104", "wait 20", "release", "wait 1");
+			Assert.Contains("sound: Deflate (Deflate)", text);
+			Assert.Contains("State=Deflating", Show("BalloonBlue"));
+			text = Play.Run("wait 200");
 			Assert.Contains("sound: Drop (Drop)", text);
-			Assert.Contains("sound: Flight (Flight)", text);
-			Assert.Contains("State=Floating", Show("BalloonBlue"));
-			Assert.Contains("State=Attached", Show("BalloonBlueTail"));
+			Assert.Contains("sound: Giggle", text);
+			Assert.Null(GameObject.Find(Scene + "BalloonBlue"));
 		}
 
 		[Fact]
@@ -113,6 +124,9 @@ namespace Friends.Tests {
 			Assert.Equal(HeroState.Puppet, Host.State);
 			Play.Run("wait 7");
 			Assert.Same(Guest.IdleAnimator, Guest.CurrentAnimator);
+			// A second puppet without target counts its two seconds afresh.
+			Play.Run("send " + Scene + "Guests/Guest Puppet", "wait 2");
+			Assert.Equal(HeroState.Puppet, Guest.State);
 			// One-shot clips return to Idle when they end.
 			Play.Run("send " + Scene + "Guests/Guest Laugh", "wait 31");
 			Assert.Equal(HeroState.Idle, Guest.State);
@@ -131,6 +145,15 @@ namespace Friends.Tests {
 			Near(0, Host.transform.localPosition.y, 0.001f);
 			Assert.Equal(HeroState.HighFive, Host.State);
 			Play.Run("wait 5");
+			Assert.Equal(HeroState.Idle, Host.State);
+			// A hero off its parent's origin rises from where it stands.
+			var moved = UnityEngine.Object.Instantiate(Guest, new Vector3(1, 2, 0), Quaternion.identity);
+			moved.HighFive();
+			Play.Run("wait 15");
+			Near(2.35f, moved.transform.localPosition.y, 0.001f);
+			// A host without the burst's clip high-fives all the same.
+			Get<Transform>("Hosts/Host/MeshSet/HighFiveFx").name = "Spare";
+			Assert.DoesNotContain("Exception", Play.Run("send " + Scene + "Hosts/Host HighFive", "wait 30"));
 			Assert.Equal(HeroState.Idle, Host.State);
 		}
 	}

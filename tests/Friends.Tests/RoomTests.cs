@@ -143,6 +143,8 @@ namespace Friends.Tests {
 			Assert.Single(Object.FindObjectsOfType<DepthInvertedCheck>());
 			Assert.Equal("Room", Mat("Sofa").name);
 			Assert.Same(Mat("Sofa"), Mat("Shelf/Vase"));
+			// Checked again with every subscriber gone, the answer goes to no one.
+			DepthInvertedCheck.Check();
 		}
 
 		[Fact]

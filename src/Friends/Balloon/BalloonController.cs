@@ -431,7 +431,7 @@ namespace Friends.Balloon
             {
                 if (Touch == null)
                 {
-                    State = (InflateProgress < InflateThreshold) ? BalloonState.Idle : BalloonState.Inflated;
+                    State = (InflateProgress < InflateThreshold) ? BalloonState.DeflatingToIdle : BalloonState.Deflating;
                 }
                 else if (InflateProgress < 1f)
                 {
@@ -477,11 +477,14 @@ namespace Friends.Balloon
                 Destroy(this.gameObject);
             }
 
-            if (State == BalloonState.Floating && !IsPlayingAudio && !IsVisible && !Tail.IsVisible)
+            if (State == BalloonState.Floating && !IsPlayingAudio && !IsVisible && (Tail == null || !Tail.IsVisible))
             {
                 EachHeroFollowingBalloon(hero => hero.HighFive());
                 State = BalloonState.Unknown;
-                Destroy(Tail.gameObject);
+                if (Tail != null)
+                {
+                    Destroy(Tail.gameObject);
+                }
                 Destroy(this.gameObject);
             }
 

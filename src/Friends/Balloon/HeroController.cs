@@ -317,6 +317,7 @@ namespace Friends.Balloon {
                     break;
                 case HeroState.Puppet:
                     Face.Enabled = false;
+                    TimeoutElapsed = 0.0f;
                     MeshSet.Play(IdleToPuppetAnimator.name);
                     break;
                 default:
@@ -381,7 +382,7 @@ namespace Friends.Balloon {
 			return a2;
 		if ((IsGuest) && (a1 != null))
 			return a1;
-		if (IsHost) {
+		if ((IsHost) && (a != null)) {
 			a.GetComponent<Transform>().localEulerAngles = new Vector3(0.0f, 180.0f, 0.0f);
 		}
 		return a;
@@ -411,7 +412,7 @@ namespace Friends.Balloon {
  
         private void InitOffset () {
             DefaultOffset = GetComponent<Transform>().localPosition;
-		HighFiveOffset = Vector3.up * 0.35f;
+		HighFiveOffset = DefaultOffset + Vector3.up * 0.35f;
         }
  
         private void InitTimeout () {
