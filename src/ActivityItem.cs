@@ -323,12 +323,12 @@ public abstract class ActivityItem : MonoBehaviour {
 		var deltaOffset   = clearance - currentOffset;
 		// sqrt(2gh) gives an apex about h higher. With the bottom on the floor: sqrt(2 * 0.5 * 20)
 		// ≈ 4.47 per frame.
-		var x1 = Mathf.Sqrt(2 * Gravity * deltaOffset);
+		var Vy = Mathf.Sqrt(2 * Gravity * deltaOffset);
 		// fling upward with parabola constrained to table
 		var velocity = Velocity;
 		velocity.x *= 0.2f; // reduce force in X
 		// Max keeps a stronger upward throw the child already gave.
-		velocity.y = Mathf.Max(x1, velocity.y); // fling upward
+		velocity.y = Mathf.Max(Vy, velocity.y); // fling upward
 		Velocity = velocity;
 	}
 	protected void TossOntoTable(float clearance, float dx) {

@@ -381,7 +381,7 @@ public class DishWasher : MonoBehaviour, IMeshAnimatorDelegate
         if (State != state || force)
         {
             // Shows an element, routes its animator callbacks here and restarts it from frame 0.
-            MeshSet.Block activateBlock = (MeshSetElement element) =>
+            MeshSet.Block blockOn = (MeshSetElement element) =>
             {
                 element.Renderer.gameObject.SetActive(true);
                 element.Animator.Delegate = this;
@@ -389,12 +389,12 @@ public class DishWasher : MonoBehaviour, IMeshAnimatorDelegate
             };
 
             // Hides an element.
-            MeshSet.Block activateBlock2 = (MeshSetElement element) =>
+            MeshSet.Block blockOff = (MeshSetElement element) =>
             {
                 element.Renderer.gameObject.SetActive(false);
             };
 
-            MeshSet.Activate(state.ToString(), activateBlock, activateBlock2);
+            MeshSet.Activate(state.ToString(), blockOn, blockOff);
 
             // Set before OnActivateState, so CurrentCollider and State already read the new state
             // there.
@@ -509,14 +509,14 @@ public class DishWasher : MonoBehaviour, IMeshAnimatorDelegate
 
         if (Dish)
         {
-            bool looseInterest;
+            bool loseInterest;
             // After more than 300 frames on one dish, interest is lost. The face drops its target
             // and LookOut plays if the character is looking.
-            DishLookFrameCount = ++DishLookFrameCount;
-            looseInterest = DishLookFrameCount > DishLookFrameLimit;
+            ++DishLookFrameCount;
+            loseInterest = DishLookFrameCount > DishLookFrameLimit;
 
-            Face.Target = !looseInterest ? Dish.Transform : null;
-            State = (looseInterest && ShouldPlayLookOut) ? (States.LookOut) : (State);
+            Face.Target = !loseInterest ? Dish.Transform : null;
+            State = (loseInterest && ShouldPlayLookOut) ? (States.LookOut) : (State);
             return;
         }
     }

@@ -125,13 +125,13 @@ public class FaucetHose : MonoBehaviour
         // NumSegments segments need NumSegments + 1 joints, spaced evenly on the x/y line to the
         // nozzle.
         float numJoints = NumSegments + 1;
-        float maxSegmentLength = delta.magnitude / (NumSegments * 1f);
+        float maxSegmentLength = delta.magnitude / NumSegments;
         Vector3 direction = delta.normalized;
 
         List<FaucetHoseJoint> joints = new List<FaucetHoseJoint>();
         while (joints.Count < numJoints)
         {
-            FaucetHoseJoint joint = (FaucetHoseJoint)Instantiate(jointPrefab).GetComponent<FaucetHoseJoint>();
+            FaucetHoseJoint joint = Instantiate(jointPrefab).GetComponent<FaucetHoseJoint>();
             joint.name = "Joint" + joints.Count;
             joint.IsFixed = (joints.Count == 0);
             // The last joint gets NozzleMass; the others get HoseMass / numJoints. For example,
@@ -159,7 +159,7 @@ public class FaucetHose : MonoBehaviour
             FaucetHoseJoint startJoint = joints[segments.Count];
             FaucetHoseJoint endJoint = joints[segments.Count + 1];
 
-            FaucetHoseSegment segment = (FaucetHoseSegment)Instantiate(segmentPrefab).GetComponent<FaucetHoseSegment>();
+            FaucetHoseSegment segment = Instantiate(segmentPrefab).GetComponent<FaucetHoseSegment>();
             segment.name = "Segment" + segments.Count;
             segment.StartJoint = startJoint;
             segment.EndJoint = endJoint;

@@ -201,9 +201,7 @@ public class FaucetNozzle : MonoBehaviour
         Vector2 localPosition = Transform.localPosition;
         // Tilt from the local x offset over a depth of at least 800, so local x 800 at y 0 gives
         // 45 degrees.
-        float r = Mathf.Atan2(localPosition.x, Mathf.Max(800f, -localPosition.y)) * Mathf.Rad2Deg;
-
-        Rotation = r;
+        Rotation = Mathf.Atan2(localPosition.x, Mathf.Max(800f, -localPosition.y)) * Mathf.Rad2Deg;
     }
 
     // Private - Spray
@@ -247,10 +245,10 @@ public class FaucetNozzle : MonoBehaviour
         }
 
         float delta = targetVolume - GetComponent<AudioSource>().volume;
-        float maxVolume = 0.05f;
+        float maxDelta = 0.05f;
         // Volume moves at most 0.05 per frame, so fading between 0 and 0.5 takes 10 frames. The
         // source stops once it reaches 0.
-        float clampedDelta = Mathf.Sign(delta) * Mathf.Min(Mathf.Abs(delta), maxVolume);
+        float clampedDelta = Mathf.Sign(delta) * Mathf.Min(Mathf.Abs(delta), maxDelta);
         GetComponent<AudioSource>().volume += clampedDelta;
 
         if (GetComponent<AudioSource>().volume == 0)

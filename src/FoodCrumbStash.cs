@@ -62,7 +62,7 @@ public class FoodCrumbStash : MonoBehaviour
     private void PlaceCrumbInBurst(FoodCrumb crumb, FoodItem food, int index)
     {
         Vector3 origin = (Vector3)(Vector2)(food.Bounds.center + food.Bounds.extents.y * Vector3.down) + (food.FoodHole.Position.z - 1) * Vector3.forward;
-        float angleBurstPosition = ((float)index + (UnityEngine.Random.value / 3.0f)) * 360.0f / (BurstSize * 1.0f);
+        float angleBurstPosition = (index + (UnityEngine.Random.value / 3.0f)) * 360.0f / BurstSize;
         float radialDistance = UnityEngine.Random.Range(5, 25);
         Vector3 offset = Quaternion.Euler(angleBurstPosition * Vector3.forward) * (radialDistance * Vector3.right);
         crumb.Color = food.CrumbColor;

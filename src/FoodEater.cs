@@ -278,9 +278,8 @@ public class FoodEater : MonoBehaviour, IMeshAnimatorDelegate
             // else if OtherHero, well, FinishedEating, and Animator not playing, then LaughInBothOfThem!
             else if (!OtherHero.IsBurpEnabled && OtherHero.Animator.CurrentFrame == OtherHero.Animator.LastFrame)
             {
-                States nextState = States.Laugh;
-                OtherHero.State = nextState;
-                State = nextState;
+                OtherHero.State = States.Laugh;
+                State = States.Laugh;
             }
         }
         else
@@ -359,9 +358,8 @@ public class FoodEater : MonoBehaviour, IMeshAnimatorDelegate
         this.IsFinishedBurp = true;
         if (!OtherHero.IsBurpEnabled || OtherHero.IsFinishedBurp)
         {
-            States nextState = States.Laugh;
-            OtherHero.State = nextState;
-            State = nextState;
+            OtherHero.State = States.Laugh;
+            State = States.Laugh;
         }
     }
 
@@ -449,17 +447,17 @@ public class FoodEater : MonoBehaviour, IMeshAnimatorDelegate
     {
         if (State != state || state == States.Idle || state == States.IdleExtra)
         {
-            MeshSet.Block firstTime = (element) =>
+            MeshSet.Block blockOn = (element) =>
             {
                 element.Renderer.gameObject.SetActive(true);
                 element.Animator.Delegate = this;
                 element.Animator.Play(0);
             };
-            MeshSet.Block everyOtherTime = (element) =>
+            MeshSet.Block blockOff = (element) =>
             {
                 element.Renderer.gameObject.SetActive(false);
             };
-            MeshSet.Activate(state.ToString(), firstTime, everyOtherTime);
+            MeshSet.Activate(state.ToString(), blockOn, blockOff);
             m_State = state;
             OnActivateState(state);
         }

@@ -28,7 +28,7 @@ namespace RalroRel
                     if (!_Instance)
                     {
                         DepthInvertedCheck asset = Resources.Load("DepthInvertedCheck", typeof(DepthInvertedCheck)) as DepthInvertedCheck;
-                        _Instance = Instantiate(asset, Vector3.up * 1000, Quaternion.Euler(Vector3.up * 180)) as DepthInvertedCheck;
+                        _Instance = Instantiate(asset, Vector3.up * 1000, Quaternion.Euler(Vector3.up * 180));
                         _Instance.name = "DepthInvertedCheck";
                         DontDestroyOnLoad(_Instance);
                     }

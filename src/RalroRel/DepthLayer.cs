@@ -59,17 +59,17 @@ namespace RalroRel
         /// </summary>
         public void ResetIndex()
         {
-            bool flag = true;
+            bool notFound = true;
             for (int i = 0; i < DepthLayerManager.Layers.Count; i++)
             {
                 if (DepthLayerManager.Layers[i].UniqueID == UniqueID)
                 {
                     LayerIndex = i;
-                    flag = false;
+                    notFound = false;
                     break;
                 }
             }
-            if (flag)
+            if (notFound)
             {
                 UniqueID = DepthLayerManager.Layers[0].UniqueID;
                 LayerIndex = 0;

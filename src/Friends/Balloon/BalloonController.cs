@@ -65,9 +65,9 @@ namespace Friends.Balloon
         {
             get
             {
-                foreach (AudioSource i in GetComponentsInChildren<AudioSource>())
+                foreach (AudioSource source in GetComponentsInChildren<AudioSource>())
                 {
-                    if (i.isPlaying)
+                    if (source.isPlaying)
                         return true;
                 }
                 return false;
@@ -80,9 +80,9 @@ namespace Friends.Balloon
             {
                 if (IsPlayingAudio)
                     return true;
-                foreach (Renderer i in GetComponentsInChildren<Renderer>())
+                foreach (Renderer renderer in GetComponentsInChildren<Renderer>())
                 {
-                    if (i.isVisible)
+                    if (renderer.isVisible)
                         return true;
                 }
                 return false;
@@ -270,7 +270,7 @@ namespace Friends.Balloon
         {
             var minScale = 0.3f;
             var maxScale = 1f;
-            var progress = (float) BrivaLix.Exponential.EaseOut(0f, 1f, DeflateProgress);
+            var progress = BrivaLix.Exponential.EaseOut(0f, 1f, DeflateProgress);
             var scale = minScale + (maxScale - minScale) * progress;
             var threshold = 0.05f;
 
@@ -288,7 +288,7 @@ namespace Friends.Balloon
         {
             var minScale = 0.3f;
             var maxScale = 1f;
-            var progress = (float) BrivaLix.Exponential.EaseOut(0f, 1f, InflateProgress);
+            var progress = BrivaLix.Exponential.EaseOut(0f, 1f, InflateProgress);
             var scale = minScale + (maxScale - minScale) * progress;
             var threshold = 0.05f;
 
@@ -530,7 +530,7 @@ namespace Friends.Balloon
                         }
                         else
                         {
-                            Each(hero => hero.Puppet(this));
+                            EachHero(hero => hero.Puppet(this));
                         }
                         return true;
                     }
@@ -798,7 +798,7 @@ namespace Friends.Balloon
             }
         }
 
-        private void Each(HeroBlock block)
+        private void EachHero(HeroBlock block)
         {
             var scene = GetComponentInParent<BalloonSceneController>();
             if (scene != null)

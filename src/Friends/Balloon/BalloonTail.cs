@@ -141,19 +141,19 @@ namespace Friends.Balloon {
 	        // from the tail's position.
 	        var dl = Vector3.down * Length;
 	        var jointCount = NumSegments + 1;
-	        var segmentLength = dl.magnitude / (NumSegments * 1.0f);
+	        var segmentLength = dl.magnitude / NumSegments;
 	        var dv = dl.normalized;
 	        var joints = new List<BalloonTailJoint>();
  
 	        while (joints.Count < jointCount) {
 
-	            var join = Instantiate(jointPrefab).GetComponent<BalloonTailJoint>();
-	            join.name = "Joint" + joints.Count;
+	            var joint = Instantiate(jointPrefab).GetComponent<BalloonTailJoint>();
+	            joint.name = "Joint" + joints.Count;
 	            // Only joint 0 is fixed; it is the one tied to the balloon.
-	            join.IsFixed = joints.Count == 0;
-	            join.Position = (Transform.position + joints.Count * segmentLength * dv);
-	            join.Transform.parent = Transform;
-	            joints.Add(join);
+	            joint.IsFixed = joints.Count == 0;
+	            joint.Position = (Transform.position + joints.Count * segmentLength * dv);
+	            joint.Transform.parent = Transform;
+	            joints.Add(joint);
 	        }
  
 	        // The template child is destroyed after cloning, so Find("Joint") works only once and

@@ -175,16 +175,16 @@ namespace Friends.Balloon {
 
             	if (State == HeroState.HighFive) {
                 		var lastIndex = HighFiveAnimator.LastIndex;
-                		var p = HighFiveAnimator.Progress;
+                		var progress = HighFiveAnimator.Progress;
                 		var tBegin = Mathf.Clamp(0.0f / lastIndex, 0.0f, 1.0f);
                 		var tIn = Mathf.Clamp(8.0f / lastIndex, 0.0f, 1.0f);
                 		var tOut = Mathf.Clamp(16.0f / lastIndex, 0.0f, 1.0f);
                 		var tEnd = Mathf.Clamp(19.0f / lastIndex, 0.0f, 1.0f);
-                		if (p < tIn) {
-                    			envelope = (p - tBegin) / (tIn - tBegin);
+                		if (progress < tIn) {
+                    			envelope = (progress - tBegin) / (tIn - tBegin);
                 		}
-                		if (p > tOut) {
-                    			envelope = 1.0f - ((p - tOut) / (tEnd - tOut));
+                		if (progress > tOut) {
+                    			envelope = 1.0f - ((progress - tOut) / (tEnd - tOut));
                 		}
             		}
 
@@ -375,17 +375,17 @@ namespace Friends.Balloon {
         private MeshAnimator GetAnimator (string name) {
 		// A Host uses the "Host" variant and a Guest the "Guest" one, if present. A Host falling
 		// back to the base animator turns it 180 degrees about y on every call.
-		var a = MeshSet.FindAnimator(name);
-		var a1 = MeshSet.FindAnimator(name + "Guest");
-		var a2 = MeshSet.FindAnimator(name + "Host");
-		if ((IsHost) && (a2 != null))
-			return a2;
-		if ((IsGuest) && (a1 != null))
-			return a1;
-		if ((IsHost) && (a != null)) {
-			a.GetComponent<Transform>().localEulerAngles = new Vector3(0.0f, 180.0f, 0.0f);
+		var normal = MeshSet.FindAnimator(name);
+		var guest = MeshSet.FindAnimator(name + "Guest");
+		var host = MeshSet.FindAnimator(name + "Host");
+		if ((IsHost) && (host != null))
+			return host;
+		if ((IsGuest) && (guest != null))
+			return guest;
+		if ((IsHost) && (normal != null)) {
+			normal.GetComponent<Transform>().localEulerAngles = new Vector3(0.0f, 180.0f, 0.0f);
 		}
-		return a;
+		return normal;
         }
 
         private HeroController GetOtherHero () {

@@ -174,8 +174,8 @@ namespace Friends.Bath {
 			var root = ToysRoot.GetComponent<Transform>();
 
 			// The children are templates only; they are hidden and never handed out directly.
-			foreach (var tb in root) {
-				((Transform)tb).gameObject.SetActive(false);
+			foreach (Transform toy in root) {
+				toy.gameObject.SetActive(false);
 			}
 
 			// ToysRoot needs at least one child, or the modulo below divides by zero. The first
@@ -184,7 +184,7 @@ namespace Friends.Bath {
 
 			while (true) {
 				toyIdx = (toyIdx + 1) % root.childCount; 
-				var go = Instantiate(root.GetChild(toyIdx).gameObject, root.position, Quaternion.identity) as GameObject;
+				var go = Instantiate(root.GetChild(toyIdx).gameObject, root.position, Quaternion.identity);
 				// Copies go under the controller, not ToysRoot, so childCount keeps counting only
 				// the templates.
 				go.GetComponent<Transform>().parent = Transform;

@@ -226,23 +226,23 @@ namespace Friends.Birdhouse {
             
             if (State == HeroState.HighFive) {
                 int lastIndex = HighFiveAnimator.LastIndex;
-                float index = HighFiveAnimator.Progress;
-                float minIndex = Mathf.Clamp(0.0f / lastIndex, 0, 1);
-                float maxIndex = Mathf.Clamp(8.0f / lastIndex, 0, 1);
-                float endIndex = Mathf.Clamp(16.0f / lastIndex, 0, 1);
-                float potenIndex = Mathf.Clamp(19.0f / lastIndex, 0, 1);
+                float progress = HighFiveAnimator.Progress;
+                float tBegin = Mathf.Clamp(0.0f / lastIndex, 0, 1);
+                float tIn = Mathf.Clamp(8.0f / lastIndex, 0, 1);
+                float tOut = Mathf.Clamp(16.0f / lastIndex, 0, 1);
+                float tEnd = Mathf.Clamp(19.0f / lastIndex, 0, 1);
 
-                // Example with LastIndex 24: maxIndex is 0.333, so Progress 0.1667 gives 0.1667 /
+                // Example with LastIndex 24: tIn is 0.333, so Progress 0.1667 gives 0.1667 /
                 // 0.333 = 0.5 on the way in.
-                if (index < maxIndex) {
-                    value = (index - minIndex) / (maxIndex - minIndex);
+                if (progress < tIn) {
+                    value = (progress - tBegin) / (tIn - tBegin);
                 }
 
-                // With LastIndex 24, endIndex is 0.667 and potenIndex is 0.792. Progress 0.729
+                // With LastIndex 24, tOut is 0.667 and tEnd is 0.792. Progress 0.729
                 // gives 1 - 0.0625 / 0.125 = 0.5 on the way out; later values go negative and are
                 // clamped to 0.
-                if (index > endIndex) {
-                    value = 1.0f - ((index - endIndex) / (potenIndex - endIndex));
+                if (progress > tOut) {
+                    value = 1.0f - ((progress - tOut) / (tEnd - tOut));
                 }
             }
 
@@ -520,10 +520,10 @@ namespace Friends.Birdhouse {
             highFiveOffset.y = transform.position.y;
             highFiveOffset.z = transform.position.z;
             highFiveOffset = transform.InverseTransformPoint(highFiveOffset);
-            Vector3 laughOffset = Vector3.up * 0.35f;
+            Vector3 raiseOffset = Vector3.up * 0.35f;
             
             DefaultOffset = GetComponent<Transform>().localPosition;
-            HighFiveOffset = highFiveOffset + laughOffset;
+            HighFiveOffset = highFiveOffset + raiseOffset;
         }
 
         private void InitTimeout() {

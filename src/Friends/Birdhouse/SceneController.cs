@@ -63,7 +63,7 @@ namespace Friends.Birdhouse {
 					if(!this.CheckRunningComplete()) {
                         if(Guest.State == HeroState.Goodbye) {
 							Guest.Idle();
-						};
+						}
 						
 						if(Host.State == HeroState.Goodbye) {
 							Host.Idle();

@@ -52,7 +52,7 @@ namespace Friends.Easter
 		
 		protected GameObject SpawnEgg()
 		{
-			GameObject instance = (GameObject)Instantiate(EggPrefabs[Random.Range(0, EggPrefabs.Length)]);
+			GameObject instance = Instantiate(EggPrefabs[Random.Range(0, EggPrefabs.Length)]);
 			Transform instanceTransform = instance.GetComponent<Transform>();
 			instanceTransform.parent = Transform;
 			instanceTransform.localPosition = Vector3.zero;

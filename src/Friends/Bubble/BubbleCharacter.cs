@@ -71,17 +71,17 @@ namespace Friends.Bubble
 		{ 
 			// Builds the union of all child renderer bounds, seeding it from the first renderer so
 			// the empty default box at the origin is not included.
-			bool B = false; Bounds R = new Bounds(); foreach (Renderer N in GetComponentsInChildren<Renderer> ()) { 
-				if (B) R.Encapsulate (N.bounds); 
+			bool hasBounds = false; Bounds result = new Bounds(); foreach (Renderer renderer in GetComponentsInChildren<Renderer> ()) { 
+				if (hasBounds) result.Encapsulate (renderer.bounds); 
 				else { 
-					R = N.bounds;	B = true;
+					result = renderer.bounds;	hasBounds = true;
 				}
 			}
 			
 			// With no renderers, returns a zero-size box at the object's own position.
-			if (!B) { R = new Bounds (); R.center = GetComponent<Transform> ().position; }
+			if (!hasBounds) { result = new Bounds (); result.center = GetComponent<Transform> ().position; }
 			
-			return R;
+			return result;
 		}	}
 		
 		public Collider2D	Collider						{ 	get
@@ -353,7 +353,7 @@ namespace Friends.Bubble
 		{
 			// The collider box centre has its z set to 0 and the point is given z 0, so the test
 			// compares x and y only.
-			var B = Collider.bounds; B.center = (Vector2) B.center; return B.Contains((Vector3)point); 
+			var bounds = Collider.bounds; bounds.center = (Vector2) bounds.center; return bounds.Contains((Vector3)point); 
 		}
 		
 		//----------------------------------------//
@@ -682,20 +682,20 @@ namespace Friends.Bubble
 			{
 				// Starting below zero lets the first scorable bubble win. A score of NaN, from
 				// zero radius at zero distance, never beats it.
-				float B = -1f;
-				Vector2 V = MouthTransform.position;
-				foreach (var P in Wand.ActiveBubbles)
+				float bestScore = -1f;
+				Vector2 mouth = MouthTransform.position;
+				foreach (var candidate in Wand.ActiveBubbles)
 				{
-					if(!P.IsFree)
+					if(!candidate.IsFree)
 					{
 						continue;
 					}
 					
-					float D = (P.TargetRadius * P.TargetRadius) / (((Vector2)P.Transform.position) - V).magnitude;
-					if (D > B)
+					float score = (candidate.TargetRadius * candidate.TargetRadius) / (((Vector2)candidate.Transform.position) - mouth).magnitude;
+					if (score > bestScore)
 					{
-						B = D;
-						bubble = P;
+						bestScore = score;
+						bubble = candidate;
 					}
 				}
 			}
@@ -731,16 +731,16 @@ namespace Friends.Bubble
 			
 			if (State == BubbleCharacterState.HighFive)
 			{
-				// With LastIndex 24, B is 0.333, C is 0.667 and D is 0.792. Progress 0.167 gives
-				// 0.5, and Progress 0.729 gives 1 minus 0.0625/0.125, which is 0.5.
-				var L = HighFiveAnimator.LastIndex;
-				var P = HighFiveAnimator.Progress;
-				var A = Mathf.Clamp (0f/L, 0f, 1f);
-				var B = Mathf.Clamp (8f/L, 0f, 1f);
-				var C = Mathf.Clamp (16f/L, 0f, 1f);
-				var D = Mathf.Clamp (19f/L, 0f, 1f);
-				if (P < B) result = (P - A) / (B - A);
-				if (P > C) result = 1f - (P - C) / (D - C);
+				// With LastIndex 24, tIn is 0.333, tOut is 0.667 and tEnd is 0.792. Progress 0.167
+				// gives 0.5, and Progress 0.729 gives 1 minus 0.0625/0.125, which is 0.5.
+				var lastIndex = HighFiveAnimator.LastIndex;
+				var progress = HighFiveAnimator.Progress;
+				var tBegin = Mathf.Clamp (0f/lastIndex, 0f, 1f);
+				var tIn = Mathf.Clamp (8f/lastIndex, 0f, 1f);
+				var tOut = Mathf.Clamp (16f/lastIndex, 0f, 1f);
+				var tEnd = Mathf.Clamp (19f/lastIndex, 0f, 1f);
+				if (progress < tIn) result = (progress - tBegin) / (tIn - tBegin);
+				if (progress > tOut) result = 1f - (progress - tOut) / (tEnd - tOut);
 			}
 			
 			return Mathf.Clamp (result, 0f, 1f);
@@ -754,26 +754,26 @@ namespace Friends.Bubble
 		{
 			if (IsHost)
 			{
-				var H = MeshSet.FindAnimator (name + "Host");
-				if (H != null)
-					return H;
+				var host = MeshSet.FindAnimator (name + "Host");
+				if (host != null)
+					return host;
 			}
 			else
 			{
-				var G = MeshSet.FindAnimator (name + "Guest");
+				var guest = MeshSet.FindAnimator (name + "Guest");
 				
-				if (G != null)
-					return G;
+				if (guest != null)
+					return guest;
 			}
 			
 			// A host that falls back to the shared clip turns that animator 180 degrees about y
 			// each time it is fetched.
-			var A = MeshSet.FindAnimator (name);
+			var normal = MeshSet.FindAnimator (name);
 			
 			// h4x! some animations (esp blowin and blowout) were checked in incorrectly, fix them up here!
-			if (IsHost)  A.GetComponent<Transform>().localEulerAngles = new Vector3 (0f, 180f, 0f);
+			if (IsHost)  normal.GetComponent<Transform>().localEulerAngles = new Vector3 (0f, 180f, 0f);
 			
-			return A;
+			return normal;
 		}
 		
 		/// <summary>
@@ -783,8 +783,8 @@ namespace Friends.Bubble
 		protected void InitAnimators				()			
 		{
 			// set the delegate for all mesh animators
-			foreach (var A in GetComponentsInChildren<MeshAnimator> (true))	
-				A.Delegate = this;
+			foreach (var animator in GetComponentsInChildren<MeshAnimator> (true))	
+				animator.Delegate = this;
 		}
 		
 		/// <summary>
@@ -818,14 +818,14 @@ namespace Friends.Bubble
 		/// </summary>
 		protected void DebugOnGUI 					() 
 		{	
-			var C = BubbleSceneController.Current.Camera;
+			var camera = BubbleSceneController.Current.Camera;
 			// WorldToScreenPoint measures y from the bottom of the screen, while GUI areas measure
 			// y from the top, so y is flipped. The 200 by 50 box is centred under the mouth, 50
 			// pixels below it.
-			var P = (Vector2)C.WorldToScreenPoint (MouthTransform.position);	P.y = Screen.height - P.y;
-			var R = new Rect (P.x - 100f, P.y + 50f, 200f, 50f);
+			var position = (Vector2)camera.WorldToScreenPoint (MouthTransform.position);	position.y = Screen.height - position.y;
+			var area = new Rect (position.x - 100f, position.y + 50f, 200f, 50f);
 			
-			GUILayout.BeginArea (R, GUI.skin.box);
+			GUILayout.BeginArea (area, GUI.skin.box);
 			
 			GUILayout.Label (State.ToString());
 			if (Face.IsTargeting)
